@@ -97,6 +97,7 @@ namespace RemotePrint
                 // fetched.
                 doc.XmlResolver=null;
                 doc.Load(fn);
+                SettingPrinter(doc["root"]["pagesetting"]);
 
                 // 直接设置xml文件中的打印边距
                 
@@ -324,10 +325,11 @@ namespace RemotePrint
             switch(cmd)
             {
 				// This handler is attached to every ToolStrip inside the preview dialog. It resets
-				// only Pages, so paged mode restarts its table counters on the next render.
+				// Pages and tdrowno, as preview and print do, so both modes restart on the next render.
 				case 0:
                     // 重新开始
                     Pages=1;
+                    tdrowno=0;
                     break;
 				default:
                     break;

@@ -88,10 +88,10 @@ namespace RemotePrint
 				foreach(DataColumn col in dt.Columns)
 				{
 					colIndex2++;
-					// Dates are written as "yyyy-MM-dd" text; a DBNull value converts to an empty
-					// string, which Convert.ToDateTime rejects.
+					// Dates are written as "yyyy-MM-dd" text; a DBNull value leaves the cell empty.
 					if(col.DataType == System.Type.GetType("System.DateTime"))  //当这一列是DateTime类型时，设置单元格为"yyyy-MM-dd"格式
 					{
+						if(!(row[col.ColumnName] is DBNull))
 						xlApp.Cells[colIndex1,colIndex2] = Convert.ToDateTime(row[col.ColumnName].ToString()).ToString("yyyy-MM-dd");
 						xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
 					}
@@ -149,9 +149,6 @@ namespace RemotePrint
 			xlApp.Workbooks.Close();  //关闭工作簿集合
 			xlApp.Quit();			//退出Excel实例
 			
-			// Setting xlApp to null here means the later null check never releases the Application
-			// object; only sheet and book are released.
-			xlApp = null;  //将指针指空以便回收垃圾
 			if(xlSheet != null)
 			{
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(xlSheet);
@@ -223,7 +220,6 @@ namespace RemotePrint
 			xlApp.Workbooks.Close();  //关闭工作簿集合
 			xlApp.Quit();
 
-			xlApp = null;  //将指针指空以便回收垃圾
 			if(xlSheet != null)
 			{
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(xlSheet);

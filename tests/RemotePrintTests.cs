@@ -1,0 +1,246 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using RemotePrint;
+using Xunit;
+
+public class RemotePrintTests : IDisposable
+{
+	readonly Form form = new Form();
+	static string Example(string name) { return Path.Combine(H.Root, "004_RemotePrint/example", name); }
+
+	// The control as the example host places it: on a shown form, its Tag the report's path.
+	PrintControl Load(string report)
+	{
+		PrintControl control = new PrintControl { Tag = report };
+		form.Controls.Add(control);
+		form.Show();
+		Application.DoEvents();
+		return control;
+	}
+
+	static PrintDocument Document(PrintControl c) { return H.Get<PrintDocument>(c, "printDocument1"); }
+
+	// Renders as print (button3) does, into images: the number of pages.
+	static int RenderPages(PrintControl c, string handler = "button3_Click")
+	{
+		PreviewPrintController preview = new PreviewPrintController();
+		Document(c).PrintController = preview;
+		H.Call(c, handler, c, EventArgs.Empty);
+		return preview.GetPreviewPageInfo().Length;
+	}
+
+	static XmlDocument Report(string file, Action<XmlDocument> change)
+	{
+		XmlDocument doc = new XmlDocument();
+		doc.Load(Example(file));
+		change(doc);
+		string path = Path.GetTempFileName();
+		doc.Save(path);
+		return doc;
+	}
+
+	string Saved(XmlDocument doc)
+	{
+		string path = Path.GetTempFileName() + ".xml";
+		doc.Save(path);
+		return path;
+	}
+
+	public void Dispose() { form.Dispose(); }
+
+	[Fact]
+	public void P1_LoadShowsStatusEnablesButtonsAndAppliesPageSetting()
+	{
+		PrintControl c = Load(Example("grid.xml"));
+		Assert.Equal("报表数据加载完毕！", H.Get<Label>(c, "label1").Text);
+		Assert.True(H.Get<Button>(c, "button1").Enabled && H.Get<Button>(c, "button2").Enabled && H.Get<Button>(c, "button3").Enabled);
+		PageSettings page = Document(c).DefaultPageSettings;
+		Assert.True(page.Landscape);
+		Assert.Equal("A4", page.PaperSize.PaperName);
+		// startx 20 and starty 15 millimetres, in hundredths of an inch
+		Assert.Equal(76, page.Margins.Left);
+		Assert.Equal(57, page.Margins.Top);
+	}
+
+	[Fact]
+	public void P1_LoadErrorIsShown()
+	{
+		PrintControl c = Load("/nonexistent/report.xml");
+		Assert.StartsWith("报表数据加载错误：", H.Get<Label>(c, "label1").Text);
+	}
+
+	[Fact]
+	public void P1_UnknownPaperFallsBackToCustomSize()
+	{
+		PrintControl c = Load(Saved(Report("paged.xml", d => d["root"]["pagesetting"]["paperkind"].InnerText = "no such paper")));
+		Assert.Equal("711", Document(c).DefaultPageSettings.PaperSize.PaperName);
+		Assert.False(Document(c).DefaultPageSettings.Landscape);
+	}
+
+	[Fact]
+	public void P2_PageSetupOkChangesTheDocumentSettings()
+	{
+		PrintControl c = Load(Example("paged.xml"));
+		PageSettings before = Document(c).DefaultPageSettings;
+		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 300 };
+		bool opened = false;
+		timer.Tick += (s, e) =>
+		{
+			foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+			{
+				opened = true;
+				timer.Stop();
+				f.DialogResult = DialogResult.OK;
+			}
+		};
+		timer.Start();
+		H.Call(c, "button1_Click", c, EventArgs.Empty);
+		Assert.True(opened);
+		Assert.NotSame(before, Document(c).DefaultPageSettings);
+	}
+
+	[Fact]
+	public void P3_PreviewOfPagedReportShowsEveryTablePage()
+	{
+		PrintControl c = Load(Example("paged.xml"));
+		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 1500 };
+		timer.Tick += (s, e) => { timer.Stop(); H.Get<PrintPreviewDialog>(c, "printPreviewDialog1").Close(); };
+		timer.Start();
+		H.Call(c, "button2_Click", c, EventArgs.Empty);
+		Assert.Equal(3, PrintControl.Pages);
+		Assert.Equal(25, Table.count);
+	}
+
+	[Fact]
+	public void P3_GridReportBreaksEveryTdbreaknumElementsWithNoTrailingPage()
+	{
+		PrintControl c = Load(Example("grid.xml"));
+		Assert.Equal(2, RenderPages(c));
+		// a report that ends exactly on a break: 6 elements, 3 to a page
+		Assert.Equal(2, RenderPages(c));
+		c = Load(Saved(Report("grid.xml", d => d["root"]["pagesetting"]["tdbreaknum"].InnerText = "4")));
+		Assert.Equal(2, RenderPages(c));
+		c = Load(Saved(Report("grid.xml", d => d["root"]["pagesetting"]["tdbreaknum"].InnerText = "1")));
+		Assert.Equal(6, RenderPages(c));
+	}
+
+	[Fact]
+	public void P3_PagedTableSharesOneRowCursorAcrossPages()
+	{
+		PrintControl c = Load(Example("paged.xml"));
+		Assert.Equal(3, RenderPages(c));
+		Assert.Equal(25, Table.count);
+		// a second run starts again from the first row
+		Assert.Equal(3, RenderPages(c));
+		Assert.Equal(25, Table.count);
+		Assert.Equal(4, Table.pc);
+	}
+
+	[Fact]
+	public void P3_ToolbarRestartResetsGridPosition()
+	{
+		PrintControl c = Load(Example("grid.xml"));
+		RenderPages(c);
+		Assert.Equal(3, c.tdrowno);
+		ToolStrip strip = new ToolStrip();
+		ToolStripButton restart = new ToolStripButton { ImageIndex = 0 };
+		strip.Items.Add(restart);
+		H.Call(c, "tb_ButtonClick", strip, new ToolStripItemClickedEventArgs(restart));
+		Assert.Equal(0, c.tdrowno);
+		Assert.Equal(1, PrintControl.Pages);
+	}
+
+	[Fact]
+	public void P4_PrintLeavesAPdfFromTheDefaultPrinter()
+	{
+		string[] folders = { Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", "PDF"), "/var/spool/cups-pdf/ANONYMOUS" };
+		DateTime start = DateTime.Now.AddSeconds(-1);
+		PrintControl c = Load(Example("paged.xml"));
+		H.Call(c, "button3_Click", c, EventArgs.Empty);
+		string pdf = null;
+		for (int i = 0; i < 60 && pdf == null; i++)
+		{
+			Thread.Sleep(500);
+			pdf = folders.Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "*.pdf"))
+				.FirstOrDefault(f => File.GetLastWriteTime(f) >= start);
+		}
+		Assert.NotNull(pdf);
+		Assert.Equal(3, PrintControl.Pages);
+	}
+
+	[Fact]
+	public void TextShowpageDrawsOnlyOnThatPage()
+	{
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml("<text x='0' y='0' w='0' h='0' fontname='宋体' fontsize='10' fontcolor='Black' b='false' i='false' u='false' align='left' showpage='2'>X</text>");
+		using (Bitmap bmp = new Bitmap(50, 30))
+		using (Graphics g = Graphics.FromImage(bmp))
+		{
+			Text text = new Text(doc.DocumentElement, 5, 5);
+			PrintControl.Pages = 1;
+			text.Draw(g);
+			Assert.Equal(0, Inked(bmp));
+			PrintControl.Pages = 2;
+			text.Draw(g);
+			Assert.True(Inked(bmp) > 0);
+		}
+		PrintControl.Pages = 1;
+	}
+
+	static int Inked(Bitmap bmp)
+	{
+		int n = 0;
+		for (int x = 0; x < bmp.Width; x++)
+			for (int y = 0; y < bmp.Height; y++)
+				if (bmp.GetPixel(x, y).A != 0) n++;
+		return n;
+	}
+
+	static string[][] Cells(string file)
+	{
+		return File.ReadAllLines(file).Select(l => l.Split('\t')).ToArray();
+	}
+
+	[Fact]
+	public void X1_ExportTablePlacesTitleHeadersRowsAndTotal()
+	{
+		DataSet data = new DataSet();
+		data.ReadXml(Example("table.xml"));
+		string file = Path.GetTempFileName();
+		Assert.Equal(file, new XmltoExcel().OutputExcel(data.Tables[0], "库存", file));
+		string[][] cells = Cells(file);
+		Assert.Equal("库存", cells[1][1]);
+		Assert.Equal(new[] { "", "part", "qty", "lastin" }, cells[3]);
+		// the apostrophe keeps "007" as text and is no part of it; a null date stays empty
+		Assert.Equal(new[] { "", "007", "12.5", "2026-12-01" }, cells[4]);
+		Assert.Equal(new[] { "", "A-100", "3", "" }, cells[5]);
+		Assert.Equal("合计", cells[6][1]);
+	}
+
+	[Fact]
+	public void X2_ExportReportPlacesTextsAndTableCellsByPosition()
+	{
+		XmlDocument doc = new XmlDocument();
+		doc.Load(Example("paged.xml"));
+		string file = Path.GetTempFileName();
+		new XmltoExcel().OutputExcel(doc, file);
+		string[][] cells = Cells(file);
+		// text x=150 y=0: column 150/18+1 = 9, row 1; x=0 y=40: column 1, row 2
+		Assert.Equal("入库汇总表", cells[0][8]);
+		Assert.Equal("仓库：原料库（只在第一页）", cells[1][0]);
+		// table at y=70 (row 3): header, then a row every 24 pixels; cells at x 0, 60, 260: columns 1, 4, 15
+		Assert.Equal("序号", cells[2][0]);
+		Assert.Equal("物料", cells[2][3]);
+		Assert.Equal("数量", cells[2][14]);
+		Assert.Equal("物料 01", cells[3][3]);
+		Assert.Equal("125", cells[27][14]);
+		Assert.Equal("合计", cells[28][0]);
+	}
+}
