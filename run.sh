@@ -3,6 +3,9 @@
 #   ./run.sh print REPORT.xml                        RemotePrint's example host
 #   ./run.sh export REPORT.xml OUT.xls               XmltoExcel.OutputExcel(XmlDocument, file)
 #   ./run.sh export-table DATASET.xml TITLE OUT.xls  XmltoExcel.OutputExcel(DataTable, title, file)
+#   ./run.sh site                                    the site with DataService.asmx, until Ctrl-C
+#   ./run.sh stop                                    stops a site started in the background
+#   ./run.sh sqlcmd -d DATABASE (-i FILE | -Q QUERY) the SQL Server stand-in's client
 cd "$(dirname "$0")" || exit 1
 source tools/setup.sh || exit 1
 dotnet build Backend.slnx -nologo -v:q >/dev/null || exit 1
@@ -10,5 +13,8 @@ cmd=$1; shift
 case "$cmd" in
   print) exec mono 004_RemotePrint/example/bin/Debug/net48/RemotePrintExample.exe "$(realpath "$1")" ;;
   export|export-table) exec mono 004_RemotePrint/example/bin/Debug/net48/RemotePrintExample.exe "$cmd" "$@" ;;
-  *) sed -n '2,6p' "$0"; exit 2 ;;
+  site) exec tools/site.sh run ;;
+  stop) exec tools/site.sh stop ;;
+  sqlcmd) export SQLSERVER_DATA=${SQLSERVER_DATA:-$PWD/.data}; exec mono stubs/SqlServer/sqlcmd/bin/Debug/net48/sqlcmd.exe "$@" ;;
+  *) sed -n '2,9p' "$0"; exit 2 ;;
 esac

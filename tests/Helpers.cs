@@ -17,6 +17,16 @@ static class H
 		return (T)o.GetType().GetField(name, All).GetValue(o);
 	}
 
+	// A new database from the schema script, in a folder of its own, as the site's start does.
+	public static void FreshDatabase()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("SQLSERVER_DATA", folder);
+		string script = File.ReadAllText(Path.Combine(Root, "002_GeneralDataService/database/magicwhs.sql"));
+		foreach (string batch in System.Text.RegularExpressions.Regex.Split(script, @"^\s*GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline))
+			if (batch.Trim().Length > 0) new GeneralDataService.DataService().ExecuteNonQuery(batch, 30);
+	}
+
 	public static object Call(object o, string name, params object[] args)
 	{
 		try { return o.GetType().GetMethod(name, All).Invoke(o, args); }
