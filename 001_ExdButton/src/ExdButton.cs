@@ -1187,14 +1187,14 @@ namespace ExdButton
 				string tmprtcfg ="<root>"+
 					"<pagesetting>"	+
 					"<maxpages>" + maxpages+ "</maxpages>"+
-					"<Landscape>true</Landscape>"+
+					"<landscape>true</landscape>"+
 					"<paperkind>711</paperkind>"+
 					"<paperwidth>567</paperwidth>"+
 					"<paperheight>823</paperheight>"+
 					//打印边界去掉
-					"<pageleft>0</pageleft>"+
+					"<startx>0</startx>"+
 					"<pageright>0</pageright>"+
-					"<pagetop>0</pagetop>"+
+					"<starty>0</starty>"+
 					"<pagebottom>0</pagebottom>"+
 
 					"<tdflag>1</tdflag>"	+
@@ -1361,14 +1361,14 @@ namespace ExdButton
 				string tmprtcfg ="<root>"+
 					"<pagesetting>"	+
 					"<maxpages>" + maxpages+ "</maxpages>"+
-					"<Landscape>true</Landscape>"+
+					"<landscape>true</landscape>"+
 					"<paperkind>711</paperkind>"+
 					"<paperwidth>567</paperwidth>"+
 					"<paperheight>823</paperheight>"+
 					//打印边界去掉
-					"<pageleft>0</pageleft>"+
+					"<startx>0</startx>"+
 					"<pageright>0</pageright>"+
-					"<pagetop>0</pagetop>"+
+					"<starty>0</starty>"+
 					"<pagebottom>0</pagebottom>"+
 
 					"<tdflag>1</tdflag>"	+
