@@ -12,6 +12,10 @@ static class H
 
 	public static string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
 
+	// the site's databases (test.sh starts the site on a folder of its own)
+	public static readonly string SiteData = Environment.GetEnvironmentVariable("SQLSERVER_DATA");
+	static H() { }
+
 	public static T Get<T>(object o, string name)
 	{
 		return (T)o.GetType().GetField(name, All).GetValue(o);

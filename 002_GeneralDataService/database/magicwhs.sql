@@ -86,6 +86,7 @@ create table para (parano varchar(10) not null primary key, paravalue nvarchar(1
 create table soreceipt (soreceiptno varchar(20) not null primary key, sono varchar(20) null, sprod varchar(30) null, mwhs varchar(10) null, createdate datetime null, createuser varchar(30) null)
 create table soreceiptdetail (soreceiptno varchar(20) not null, fmaid int not null, sono varchar(20) null, mwhs varchar(10) null, mprod varchar(30) null, mproddesc nvarchar(100) null, mprodsize varchar(50) null, issqty decimal(18,4) null, constraint PK_soreceiptdetail primary key (soreceiptno, fmaid))
 create table a711simulationinquiry (id int not null primary key, item1 varchar(30) null, item2 varchar(30) null, item3 varchar(30) null, fqty1 decimal(18,4) null, fqty2 decimal(18,4) null, fqty3 decimal(18,4) null)
+create table boutreceiptinquiry (id int not null primary key, fromdate datetime null, todate datetime null)
 create table a711simulation (item varchar(30) not null primary key, nouse varchar(5) null, itemdesc nvarchar(100) null, drawno varchar(50) null, fmin decimal(18,4) null, fqty decimal(18,4) null, fshort decimal(18,4) null, excess decimal(18,4) null)
 GO
 -- The serial numbers of @part received into @whs and not issued since, last received first.
@@ -100,7 +101,7 @@ create procedure gettqtybysono @sono varchar(20), @works decimal(18,4), @sets de
 select case when @sets is null or @sets<=0 then N'发料套数必须大于零！'
 	when not exists (select 1 from fso where sono=@sono) then N'工单不存在！'
 	when (select sum(isnull(tqty,0)) from fso where sono=@sono) + @sets > (select sum(isnull(sqty,0)) from fso where sono=@sono) + isnull(@works,0) then N'本次发料套数超过工单可发套数！'
-	else 'ok' end
+	else 'ok' end as result
 GO
 -- Per part, the quantity received (ith, type R) from @fromdate to @todate (yyyy-mm-dd), both days included.
 create procedure boutreceiptallreport @fromdate varchar(30), @todate varchar(30) as
