@@ -55,7 +55,7 @@ public class ExdButtonTests
 		{
 			Body = body,
 			Messages = Regex.Matches(body, @"alert\('(.*?)'\);").Cast<Match>().Select(m => m.Groups[1].Value).ToArray(),
-			Redirect = pre("redirect"),
+			Redirect = Regex.Match(body, @"window\.location\.href='(.*?)';").Groups[1].Value,
 			Refreshed = int.Parse(pre("refreshed")),
 			Tables = data(pre("tables")),
 			Tmp = data(pre("tmpdataset")),
@@ -92,7 +92,7 @@ public class ExdButtonTests
 		Answer a = Call(common.Concat(new[] { "set.receivedt.0.outno", "1-2,9", "set.receivedt.1.memo", "急" }).ToArray());
 		Assert.Empty(a.Messages);
 		Assert.Contains("objectname=receive&pk=R1&mode=Mod", a.Redirect);
-		Assert.Equal("1-2,9|急", Scalar("select outno from receivedt where line=1") + "|" + Scalar("select memo from receivedt where line=2"));
+		Assert.Equal("1-2,9|急", Scalar("select outno from receivedt where receiveno='R1' and line=1") + "|" + Scalar("select memo from receivedt where receiveno='R1' and line=2"));
 		// numbers already received, a count that does not match, a numbered part outside warehouse 03, an assembly without numbers
 		Assert.Equal(new[] { "出厂编号中存在已经入库的编号!" }, Call(common.Concat(new[] { "set.receivedt.0.outno", "5-7" }).ToArray()).Messages);
 		Assert.Equal(new[] { "出厂编号个数和该明细的数据不一致！" }, Call(common.Concat(new[] { "set.receivedt.0.outno", "1-2" }).ToArray()).Messages);
@@ -217,7 +217,8 @@ public class ExdButtonTests
 		Answer a = Call("load", string.Format(Receipt, "R7"), "head", "receive", "text.receive.receivedate", "2026-12-10", "parent", back, "transcode", "1007");
 		Assert.Equal(new[] { "单据确认成功！" }, a.Messages);
 		Assert.StartsWith(Site + "/ExdButtonExample.aspx?", a.Redirect);
-		Assert.Equal("1 2026-12-10 00:00:00", Scalar("select confirmflag from receive where receiveno='R7'") + " " + Scalar("select receivedate from receive where receiveno='R7'"));
+		Assert.Equal("1", Scalar("select confirmflag from receive where receiveno='R7'"));
+		Assert.Equal(new DateTime(2026, 12, 10), Db().GetEntityWhere("receive", 30, "where receiveno='R7'").Tables[0].Rows[0]["receivedate"]);
 		Assert.Equal(new[] { "已经为确认状态，不能再次确认！" }, Call("load", string.Format(Receipt, "R7"), "head", "receive", "transcode", "1007").Messages);
 		Assert.Equal(new[] { "出库日期不能为空！" }, Call("load", "issue:where issueno='I8'", "head", "issue", "transcode", "1008").Messages);
 		a = Call("load", "issue:where issueno='I8'", "head", "issue", "text.issue.issuedate", "2026-12-11", "transcode", "1008");

@@ -51,7 +51,6 @@ void Page_Load(object sender, EventArgs e)
 	Session.Remove("tmpdataset");
 	if (Request["transcode"] != null) button.Action(Request["transcode"], dataSet);
 
-	Response.Write("\n<pre id=\"redirect\">" + Server.HtmlEncode(Response.RedirectLocation ?? "") + "</pre>");
 	Response.Write("\n<pre id=\"refreshed\">" + entity.Refreshed + "</pre>");
 	Response.Write("\n<pre id=\"tables\">" + Server.HtmlEncode(Xml(dataSet)) + "</pre>");
 	Response.Write("\n<pre id=\"tmpdataset\">" + Server.HtmlEncode(Xml(Session["tmpdataset"] as DataSet)) + "</pre>");

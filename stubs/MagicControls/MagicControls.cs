@@ -166,17 +166,23 @@ namespace MagicControls
 				}
 		}
 
+		// Sends the browser on by script, as the messages written before it must still show.
+		void Go(string url)
+		{
+			Page.Response.Write("<script language=javascript>window.location.href='" + url.Replace("'", "\\'") + "';</script>");
+		}
+
 		public void GotoChild(string parentUrl, string objectname, string pkvalue, string mode, string condition)
 		{
 			string page = parentUrl == null ? "" : parentUrl.Split('?')[0];
-			Page.Response.Redirect(page + "?objectname=" + Uri.EscapeDataString(objectname) + "&pk=" + Uri.EscapeDataString(pkvalue ?? "")
-				+ "&mode=" + mode + "&parent=" + Uri.EscapeDataString(parentUrl ?? ""), false);
+			Go(page + "?objectname=" + Uri.EscapeDataString(objectname) + "&pk=" + Uri.EscapeDataString(pkvalue ?? "")
+				+ "&mode=" + mode + "&parent=" + Uri.EscapeDataString(parentUrl ?? ""));
 		}
 
 		public void ReturnParent(string parentUrl)
 		{
 			if (parentUrl == null) Page.Response.Write("<script language=javascript>history.back();</script>");
-			else Page.Response.Redirect(parentUrl, false);
+			else Go(parentUrl);
 		}
 
 		public void MessageBox(string message)

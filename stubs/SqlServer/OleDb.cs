@@ -91,7 +91,10 @@ namespace System.Data.OleDb
 				if (p.ParameterName == null || !p.ParameterName.StartsWith("@p"))
 				{
 					p.ParameterName = null;
+					// the adapter reuses its parameters row after row: each binds as its value's type
 					if (p.Value is string) p.Value = TSql.DateValue((string)p.Value);
+					if (p.Value is string) p.DbType = DbType.String;
+					else if (p.Value != null && p.Value != DBNull.Value) p.DbType = DbType.Object;
 					given.Add(p);
 				}
 			inner.Parameters.Clear();
