@@ -6,6 +6,8 @@
 #   ./run.sh site                                    the site with DataService.asmx, until Ctrl-C
 #   ./run.sh stop                                    stops a site started in the background
 #   ./run.sh sqlcmd -d DATABASE (-i FILE | -Q QUERY) the SQL Server stand-in's client
+#   ./run.sh install AppLocation=/path/ AppID=1 SoftName=.. SrcDir=/path/ [Cust..=..]  the setup (starts the site if it is not up)
+#   ./run.sh uninstall AppLocation=/path/ SoftName=..
 cd "$(dirname "$0")" || exit 1
 source tools/setup.sh || exit 1
 dotnet build Backend.slnx -nologo -v:q >/dev/null || exit 1
@@ -16,5 +18,8 @@ case "$cmd" in
   site) exec tools/site.sh run ;;
   stop) exec tools/site.sh stop ;;
   sqlcmd) export SQLSERVER_DATA=${SQLSERVER_DATA:-$PWD/.data}; exec mono stubs/SqlServer/sqlcmd/bin/Debug/net48/sqlcmd.exe "$@" ;;
-  *) sed -n '2,9p' "$0"; exit 2 ;;
+  install) curl -sf http://localhost:7756/ApplicationDetails.aspx >/dev/null || tools/site.sh start || exit 1
+    export SQLSERVER_DATA=${SQLSERVER_DATA:-$PWD/.data}; exec mono 003_dornefen/example/bin/Debug/net48/SetupHost.exe install "$@" ;;
+  uninstall) exec mono 003_dornefen/example/bin/Debug/net48/SetupHost.exe uninstall "$@" ;;
+  *) sed -n '2,11p' "$0"; exit 2 ;;
 esac

@@ -71,7 +71,7 @@ create table receivedt (receiveno varchar(20) not null, line int not null, item 
 create table issue (issueno varchar(20) not null primary key, tono varchar(20) null, customername nvarchar(100) null, issuedate datetime null, confirmflag int null)
 create table issuedt (issueno varchar(20) not null, line int not null, item varchar(30) null, drawno varchar(50) null, itemdesc nvarchar(100) null, qty decimal(18,4) null, warehouseno varchar(10) null, warehousename nvarchar(50) null, outno varchar(500) null, memo nvarchar(200) null, constraint PK_issuedt primary key (issueno, line))
 create table machinerecord (item varchar(30) not null, outno int not null, indate datetime null, outdate datetime null, constraint PK_machinerecord primary key (item, outno))
-create table objser (objectcode varchar(50) not null primary key, objectname nvarchar(100) null, cfmprtflag int null, curno int null)
+create table objser (objectcode varchar(50) not null primary key, objectname nvarchar(100) null, cfmprtflag int null, curno int null, reporttitle nvarchar(100) null)
 create table reportset (reportid varchar(30) not null primary key, reportdata ntext null, reporttime datetime null, reportowner varchar(30) null)
 create table fonhand (item varchar(30) not null primary key, itemdesc nvarchar(100) null, drawno varchar(50) null, fqty decimal(18,4) null, fmin decimal(18,4) null, onhand decimal(18,4) null)
 create table iwi (warehouseno varchar(10) not null, wprod varchar(30) not null, qty decimal(18,4) null, tqty decimal(18,4) null, aqty decimal(18,4) null, constraint PK_iwi primary key (warehouseno, wprod))
@@ -86,6 +86,16 @@ create table para (parano varchar(10) not null primary key, paravalue nvarchar(1
 create table soreceipt (soreceiptno varchar(20) not null primary key, sono varchar(20) null, sprod varchar(30) null, mwhs varchar(10) null, createdate datetime null, createuser varchar(30) null)
 create table soreceiptdetail (soreceiptno varchar(20) not null, fmaid int not null, sono varchar(20) null, mwhs varchar(10) null, mprod varchar(30) null, mproddesc nvarchar(100) null, mprodsize varchar(50) null, issqty decimal(18,4) null, constraint PK_soreceiptdetail primary key (soreceiptno, fmaid))
 create table a711simulationinquiry (id int not null primary key, item1 varchar(30) null, item2 varchar(30) null, item3 varchar(30) null, fqty1 decimal(18,4) null, fqty2 decimal(18,4) null, fqty3 decimal(18,4) null)
+-- The menus, objects and settings of the application that the setup adjusts.
+create table menumaster (menuid varchar(10) not null primary key, menudesc nvarchar(100) null, menustat int null)
+create table todolist (todono int not null primary key, todomenuid varchar(10) null, inactive int null)
+create table obe (menuid varchar(10) not null, objectname varchar(50) not null, gfilter varchar(1000) null, gorder varchar(200) null, listlines varchar(10) null, constraint PK_obe primary key (menuid, objectname))
+create table objdes (objectcode varchar(50) not null, lang varchar(10) not null, objectname nvarchar(100) null, constraint PK_objdes primary key (objectcode, lang))
+create table obdsys (menuid varchar(10) not null, objectname varchar(50) not null, entityname varchar(50) not null, showcolumn varchar(50) not null, sortby varchar(10) null, orderby varchar(10) null, reviseflag varchar(5) null, constraint PK_obdsys primary key (menuid, objectname, entityname, showcolumn))
+create table ttype (ttype varchar(5) not null primary key, ttypedesc nvarchar(50) null, negative int null, ext1flag int null, ext2flag int null, ext3flag int null, ext4flag int null, ext5flag int null, ext6flag int null)
+create table gridtitlesys (tablename varchar(50) not null, lang varchar(10) not null, columnname varchar(50) not null, fromcondition varchar(500) null, constraint PK_gridtitlesys primary key (tablename, lang, columnname))
+create table news (serialcolumn int not null primary key, title nvarchar(200) null)
+create table oba (menuid varchar(10) not null, actiontype varchar(10) not null, orderby int null, constraint PK_oba primary key (menuid, actiontype))
 create table boutreceiptinquiry (id int not null primary key, fromdate datetime null, todate datetime null)
 create table a711simulation (item varchar(30) not null primary key, nouse varchar(5) null, itemdesc nvarchar(100) null, drawno varchar(50) null, fmin decimal(18,4) null, fqty decimal(18,4) null, fshort decimal(18,4) null, excess decimal(18,4) null)
 GO
@@ -109,4 +119,9 @@ select t.tprod, i.itemsize as tprodsize, i.itemdesc as tproddesc, c.iclasname, s
 from ith t left join item i on i.item=t.tprod left join iclas c on c.iclas=i.iclas
 where t.ttype='R' and t.ttdte>=@fromdate and t.ttdte<=@todate + ' 23:59:59'
 group by t.tprod, i.itemsize, i.itemdesc, c.iclasname order by t.tprod
+GO
+-- Stock on hand follows the inventory transactions written into ith.
+create trigger insith on ith for insert as
+update fonhand set onhand = isnull(onhand, 0) + (select sum(i.tqty) from inserted i where i.tprod = fonhand.item)
+where item in (select i.tprod from inserted i)
 GO
