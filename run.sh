@@ -21,5 +21,5 @@ case "$cmd" in
   install) curl -sf http://localhost:7756/ApplicationDetails.aspx >/dev/null || tools/site.sh start || exit 1
     export SQLSERVER_DATA=${SQLSERVER_DATA:-$PWD/.data}; exec mono 003_dornefen/example/bin/Debug/net48/SetupHost.exe install "$@" ;;
   uninstall) exec mono 003_dornefen/example/bin/Debug/net48/SetupHost.exe uninstall "$@" ;;
-  *) sed -n '2,11p' "$0"; exit 2 ;;
+  *) sed -n '2,10p' "$0"; exit 2 ;;
 esac

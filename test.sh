@@ -6,7 +6,7 @@ dotnet build Backend.slnx -nologo -v:q || exit 1
 export SQLSERVER_DATA=/tmp/backend-tests/data
 rm -rf /tmp/backend-tests && tools/site.sh start || exit 1
 cd tests/bin/Debug/net48 || exit 1
-timeout 1200 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe Tests.dll -noshadow | tee /tmp/xunit.out
+timeout 900 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe Tests.dll -noshadow | tee /tmp/xunit.out
 status=${PIPESTATUS[0]}
 sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' /tmp/xunit.out |
   while read -r t e f s; do echo "tests: $((t-e-f-s)) passed, $((e+f)) failed, $s skipped"; done
