@@ -6,7 +6,7 @@
 #   ./run.sh site                                    the site with DataService.asmx, until Ctrl-C
 #   ./run.sh stop                                    stops a site started in the background
 #   ./run.sh sqlcmd -d DATABASE (-i FILE | -Q QUERY) the SQL Server stand-in's client
-#   ./run.sh install AppLocation=/path/ AppID=1 SoftName=.. SrcDir=/path/ [Cust..=..]  the setup (starts the site if it is not up)
+#   ./run.sh install AppLocation=/path/ AppID=3 SoftName=.. SrcDir=/path/ [Cust..=..]  the setup (starts the site if it is not up)
 #   ./run.sh uninstall AppLocation=/path/ SoftName=..
 cd "$(dirname "$0")" || exit 1
 source tools/setup.sh || exit 1
