@@ -22,7 +22,7 @@ namespace Excel
 		public Workbooks Workbooks;
 		public bool Visible;
 		public bool DisplayAlerts;
-		public Application() { Workbooks = new Workbooks(this); }
+		public Application() { Workbooks = new Workbooks(); }
 		public _Workbook ActiveWorkbook { get { return Workbooks.Active; } }
 		public Range Cells { get { return ((_Worksheet)ActiveWorkbook.ActiveSheet).Cells; } }
 		public void Quit() { }
@@ -33,7 +33,6 @@ namespace Excel
 	public class Workbooks
 	{
 		private readonly List<_Workbook> books = new List<_Workbook>();
-		internal Workbooks(Application app) { }
 		internal _Workbook Active { get { return books.Count == 0 ? null : books[books.Count - 1]; } }
 		public _Workbook Add(object template)
 		{
