@@ -3,7 +3,8 @@
 cd "$(dirname "$0")" || exit 1
 source tools/setup.sh || exit 1
 dotnet build Backend.slnx -nologo -v:q || exit 1
-export SQLSERVER_DATA=/tmp/backend-tests/data
+# the databases and the registry (LocalMachine) of this run, new each time
+export SQLSERVER_DATA=/tmp/backend-tests/data MONO_REGISTRY_PATH=/tmp/backend-tests/registry
 rm -rf /tmp/backend-tests && tools/site.sh start || exit 1
 cd tests/bin/Debug/net48 || exit 1
 timeout 900 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe Tests.dll -noshadow | tee /tmp/xunit.out

@@ -9,18 +9,27 @@ using Microsoft.Win32;
 using Xunit;
 
 // The setup custom action as the example host calls it, against the running site's admin page.
-public class InstallerTests
+public class InstallerTests : IDisposable
 {
 	readonly string root = Path.Combine(Path.GetTempPath(), "backend-setup-" + Guid.NewGuid().ToString("N"));
-	string App { get { return root + "/app/"; } }
+	string App { get { return root + "/App/"; } }
 	string Data { get { return root + "/data"; } }
 	static readonly string Desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+	string installed;
+
+	// each test that installs uninstalls at its end, and leaves no files behind
+	public void Dispose()
+	{
+		string output;
+		if (installed != null) Host(out output, null, "uninstall", "AppLocation=" + App, "SoftName=" + installed);
+		Directory.Delete(root, true);
+	}
 
 	int Host(out string output, string user, params string[] args)
 	{
 		Directory.CreateDirectory(App);
 		ProcessStartInfo start = new ProcessStartInfo(user == null ? "mono" : "runuser",
-			(user == null ? "" : "-u " + user + " -- env HOME=" + root + " mono ") + "\"" + Path.Combine(H.Root, "003_dornefen/example/bin/Debug/net48/SetupHost.exe") + "\" "
+			(user == null ? "" : "-u " + user + " -- env HOME=" + root + " MONO_REGISTRY_PATH=" + root + "/registry mono ") + "\"" + Path.Combine(H.Root, "003_dornefen/example/bin/Debug/net48/SetupHost.exe") + "\" "
 			+ string.Join(" ", args.Select(a => "\"" + a + "\"")))
 		{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 		start.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -36,6 +45,7 @@ public class InstallerTests
 	int Install(string name, params string[] more)
 	{
 		string output;
+		installed = name;
 		int rc = Host(out output, null, new[] { "install", "AppLocation=" + App, "AppID=7", "SoftName=" + name, "SrcDir=" + root + "/src/" }.Concat(more).ToArray());
 		return rc;
 	}
@@ -45,8 +55,9 @@ public class InstallerTests
 	[Fact]
 	public void I1_InstallRestoresDatabaseAndPointsTheSiteAtIt()
 	{
-		string name = "仓库" + Guid.NewGuid().ToString("N").Substring(0, 6);
-		Assert.Equal(0, Install(name, "CustTitle=客户仓库", "CustBottom1=客户一公司", "CustomerSql=insert into news values (9, N'欢迎')"));
+		// values reach the action as given, capitals included
+		string name = "MagicWHS" + Guid.NewGuid().ToString("N").Substring(0, 6);
+		Assert.Equal(0, Install(name, "CustTitle=Acme仓库", "CustBottom1=Yes", "CustomerSql=insert into news values (9, N'Welcome')"));
 		Assert.Contains("install complete!", File.ReadAllText(App + "install.log"));
 		// the database, adjusted: menus off, news cleared but for the customer's
 		Assert.True(File.Exists(Path.Combine(Data, "magicwhs.db")));
@@ -56,8 +67,8 @@ public class InstallerTests
 		Assert.Equal("Provider=SQLOLEDB.1;Persist Security Info=False;User ID=sa;Initial Catalog=magicwhs;Data Source=(local)\\SQLEXPRESS;",
 			config.SelectSingleNode("//appSettings/add[@key='dsn']/@value").Value);
 		Assert.Equal("http://localhost:8080/DataService.asmx", config.SelectSingleNode("//MagicControls.Properties.Settings/setting/value").InnerText);
-		Assert.Contains("onclick=\"openmain('&title=客户仓库');\"", Login());
-		Assert.Contains("statement1=\"客户一公司\";", Login());
+		Assert.Contains("onclick=\"openmain('&title=Acme仓库');\"", Login());
+		Assert.Contains("statement1=\"Yes\";", Login());
 		using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Zenlavia\whs"))
 		{
 			Assert.Equal(App, key.GetValue("installdir"));
@@ -72,7 +83,7 @@ public class InstallerTests
 			XmlDocument answer = new XmlDocument();
 			answer.LoadXml(new WebClient().DownloadString("http://127.0.0.1:8090/DataService.asmx/ExecuteScalar?timeout=30&sql="
 				+ Uri.EscapeDataString("select title from news where serialcolumn=9")));
-			Assert.Equal("欢迎", answer.DocumentElement.InnerText);
+			Assert.Equal("Welcome", answer.DocumentElement.InnerText);
 		}
 		finally { Site("stop"); }
 		// I2: uninstall removes the shortcuts
@@ -126,6 +137,8 @@ public class InstallerTests
 	{
 		Directory.CreateDirectory(App);
 		Process.Start("chmod", "-R 777 " + root).WaitForExit();
+		// a registry where the setup's key does not exist yet, and that the user may not write
+		Directory.CreateDirectory(root + "/registry");
 		string output;
 		Assert.Equal(1, Host(out output, "nobody", "install", "AppLocation=" + App, "AppID=7", "SoftName=x", "SrcDir=" + root + "/src/"));
 		Assert.Contains("没有系统管理员权限，无法安装！", output);

@@ -24,7 +24,10 @@ static class SetupHost
 		}
 		string[] parameters = args.Skip(1).ToArray();
 		dornefen.Installer1 installer = new dornefen.Installer1();
-		installer.Context = new InstallContext(null, parameters);
+		// msiexec passes each value as typed; Mono's command-line parser would lowercase them
+		installer.Context = new InstallContext();
+		foreach (string parameter in parameters)
+			installer.Context.Parameters[parameter.Substring(0, parameter.IndexOf('='))] = parameter.Substring(parameter.IndexOf('=') + 1);
 		IDictionary state = new Hashtable();
 		if (args[0] == "uninstall")
 		{
@@ -61,7 +64,9 @@ static class SetupHost
 		string backup = Path.Combine(top, "002_GeneralDataService/database/magicwhs.sql");
 		if (File.Exists(backup)) File.Copy(backup, Path.Combine(location, "database/magicjxc.bak"), true);
 		File.WriteAllText(Path.Combine(location, "login.aspx"), File.ReadAllText(Path.Combine(top, "003_dornefen/example/login.aspx")), Encoding.GetEncoding("gb2312"));
-		Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zenlavia\whs").Close();
+		// the setup program's privileged part: a non-administrator cannot create the key, and Installer1 refuses
+		try { Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zenlavia\whs").Close(); }
+		catch (System.Security.SecurityException) { }
 		Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
 	}
 }
