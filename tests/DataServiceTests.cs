@@ -116,6 +116,13 @@ public class DataServiceTests
 		again.Tables["hd"].Rows.Add("H1", "V9", null);
 		Assert.Equal(-2, Service().UpdateEntity(again, "hd", 30));
 		Assert.Equal(0, Service().UpdateEntity(null, "hd", 30));
+		// rows holding a date: a change and a delete are saved, an unchanged row stays as it is
+		s.ExecuteNonQuery("insert into hd values ('H2','V2','2026-12-02 08:30:00') insert into hd values ('H3','V3','2026-12-03')", 30);
+		DataSet dated = Service().GetEntity("hd", 30);
+		dated.Tables["hd"].Rows[0]["vendor"] = "W1";
+		dated.Tables["hd"].Rows[1].Delete();
+		Assert.Equal(1, Service().UpdateEntity(dated, "hd", 30));
+		Assert.Equal("H1 W1|H3 V3", string.Join("|", Service().ExecuteQuery("select hno, vendor from hd order by hno", 30).Tables[0].Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1])));
 	}
 
 	[Fact]
@@ -177,9 +184,10 @@ public class DataServiceTests
 		t.Columns.Add("name", typeof(string));
 		t.Columns.Add("value", typeof(double));
 		t.Rows.Add("a", 1.5);
-		t.Rows.Add("b", 2.5);
+		t.Rows.Add("O'Brien", 2.5);
 		Assert.Equal("imported", Service().DataTable2Table(ds, "imported"));
 		Assert.Equal("4", Service().ExecuteScalar("select sum(value) from imported", 30));
+		Assert.Equal("2.5", Service().ExecuteScalar("select value from imported where name='O''Brien'", 30));
 	}
 
 	[Fact]
@@ -191,6 +199,8 @@ public class DataServiceTests
 		Assert.Equal(2, Service().GetMbmCx("P1", 0, 0, 30, "cn", "").Tables["#mbmcx"].Rows.Count);
 		DataTable up = Service().GetMbmCx("C1", 1, 1, 30, "cn", "where levelno=2").Tables["#mbmcx"];
 		Assert.Equal("P1", up.Rows.Cast<DataRow>().Single()["bprod"]);
+		DataTable text = Service().GetMbmCx("P1", 0, 1, 30, "cn", "where bchld='C1'").Tables["#mbmcx"];
+		Assert.Equal("S1", text.Rows.Cast<DataRow>().Single()["bprod"]);
 		DataTable fma = Service().Getfma("P1", 30, "cn").Tables["#fma"];
 		Assert.Equal(new[] { "C1 8", "C2 3" }, fma.Rows.Cast<DataRow>().Select(r => r["item"] + " " + Convert.ToDecimal(r["qty"]).ToString("0")).OrderBy(x => x));
 	}

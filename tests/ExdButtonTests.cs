@@ -251,7 +251,6 @@ public class ExdButtonTests
 	public void E1101_OpensSerialNumberEntry()
 	{
 		Seed("insert into iclas values ('IM',N'整机',1) insert into item (item, itemdesc, iclas) values ('SN1',N'手机','IM')",
-			"insert into para (parano, paravalue) values ('45','15')",
 			"insert into imeimenu values ('m9','receive','receivedt','qty','confirmflag','item','line','warehouseno','1')",
 			"insert into receive (receiveno, confirmflag) values ('R9',0) insert into receivedt (receiveno, line, item, qty, warehouseno) values ('R9',1,'A1',1,'01') insert into receivedt (receiveno, line, item, qty, warehouseno) values ('R9',2,'SN1',2,'01')",
 			"insert into serialno values ('X1','1','receivedt','SN1','01','1','2026-11-01') insert into serialno values ('X2','1','receivedt','SN1','01','1','2026-11-02')");
@@ -266,8 +265,7 @@ public class ExdButtonTests
 	[Fact]
 	public void E1102_MaterialIssueForWorkOrder()
 	{
-		Seed("insert into para (parano, paravalue) values ('44','0')",
-			"insert into fso (id, sono, sprod, sqty, tqty) values (31,'S31','P9',10,6)",
+		Seed("insert into fso (id, sono, sprod, sqty, tqty) values (31,'S31','P9',10,6)",
 			"insert into fma values (1,'S31','02','MA',N'甲料','A-1',20) insert into fma values (2,'S31','01','MB',N'乙料','B-1',5)");
 		string[] common = { "load", "fso:where sono='S31';fma:where sono='S31'", "head", "fso", "user", "u1", "transcode", "1102" };
 		Answer a = Call(common.Concat(new[] { "text.fso.ext3", "4" }).ToArray());
@@ -277,6 +275,7 @@ public class ExdButtonTests
 		Assert.Equal(new[] { "MB 2", "MA 8" }, a.Tmp.Tables["soreceiptdetail"].Rows.Cast<DataRow>().Select(r => r["mprod"] + " " + Convert.ToDecimal(r["issqty"]).ToString("0")));
 		Assert.Equal(new[] { "本次发料套数超过工单可发套数！" }, Call(common.Concat(new[] { "text.fso.ext3", "5" }).ToArray()).Messages);
 		Assert.Equal(new[] { "请录入本次发料套数！" }, Call(common).Messages);
+		Assert.Equal(new[] { "发料套数必须大于零！" }, Call(common.Concat(new[] { "text.fso.ext3", "0" }).ToArray()).Messages);
 	}
 
 	[Fact]

@@ -48,16 +48,17 @@ GO
 -- The BOM lines of @prod: going down (@direction 0: its parts) or up (1: where it is used), one
 -- level (@levelflag 0) or all (1), filtered by @where ("where ...") when it is given.
 create procedure getmbmcx @prod varchar(30), @direction int, @levelflag int, @where varchar(1000) as
-exec('with bom (levelno, bprod, bchld, busage) as (select 1, bprod, bchld, busage from mbm where ('
-	+ convert(varchar(10), @direction) + '=0 and bprod=''' + @prod + ''') or (' + convert(varchar(10), @direction) + '=1 and bchld=''' + @prod + ''')'
-	+ ' union all select b.levelno+1, m.bprod, m.bchld, m.busage from bom b join mbm m on (' + convert(varchar(10), @direction) + '=0 and m.bprod=b.bchld) or ('
-	+ convert(varchar(10), @direction) + '=1 and m.bchld=b.bprod) where ' + convert(varchar(10), @levelflag) + '=1 and b.levelno<20)'
-	+ ' select * from (select levelno, bprod, bchld, busage from bom) mbmcx ' + @where)
+create table #mbmcx (levelno int, bprod varchar(30), bchld varchar(30), busage decimal(18,4));
+with bom (levelno, bprod, bchld, busage) as (select 1, bprod, bchld, busage from mbm where (@direction=0 and bprod=@prod) or (@direction=1 and bchld=@prod)
+	union all select b.levelno+1, m.bprod, m.bchld, m.busage from bom b join mbm m on (@direction=0 and m.bprod=b.bchld) or (@direction=1 and m.bchld=b.bprod)
+	where @levelflag=1 and b.levelno<20)
+insert into #mbmcx select levelno, bprod, bchld, busage from bom;
+exec('select * from #mbmcx ' + @where)
 GO
 -- The material list of @prod: every part without parts of its own, with the quantity one @prod takes.
 create procedure getfma @prod varchar(30) as
-with bom (bchld, qty, levelno) as (select bchld, busage, 1 from mbm where bprod=@prod
-	union all select m.bchld, b.qty*m.busage, b.levelno+1 from bom b join mbm m on m.bprod=b.bchld where b.levelno<20)
+with bom (bchld, qty, levelno) as (select bchld, cast(busage as decimal(38,8)), 1 from mbm where bprod=@prod
+	union all select m.bchld, cast(b.qty*m.busage as decimal(38,8)), b.levelno+1 from bom b join mbm m on m.bprod=b.bchld where b.levelno<20)
 select b.bchld as item, i.itemdesc, sum(b.qty) as qty from bom b left join item i on i.item=b.bchld
 where not exists (select 1 from mbm m where m.bprod=b.bchld) group by b.bchld, i.itemdesc
 GO
@@ -83,6 +84,9 @@ create table imeimenu (menuid varchar(20) not null, masterobj varchar(50) not nu
 create table serialno (serialno varchar(50) not null, detailid varchar(20) not null, mastertab varchar(50) not null, part varchar(30) null, whs varchar(10) null, inoutflag varchar(5) null, createdate datetime null, constraint PK_serialno primary key (serialno, detailid, mastertab))
 create table iclas (iclas varchar(20) not null primary key, iclasname nvarchar(50) null, imeiflag int null)
 create table para (parano varchar(10) not null primary key, paravalue nvarchar(100) null, paradesc nvarchar(100) null)
+-- the settings the document buttons read: 44 the sets a work order may issue beyond its own, 45 a serial number's length
+insert into para (parano, paravalue, paradesc) values ('44', '0', N'工单超发套数')
+insert into para (parano, paravalue, paradesc) values ('45', '15', N'序列号长度')
 create table soreceipt (soreceiptno varchar(20) not null primary key, sono varchar(20) null, sprod varchar(30) null, mwhs varchar(10) null, createdate datetime null, createuser varchar(30) null)
 create table soreceiptdetail (soreceiptno varchar(20) not null, fmaid int not null, sono varchar(20) null, mwhs varchar(10) null, mprod varchar(30) null, mproddesc nvarchar(100) null, mprodsize varchar(50) null, issqty decimal(18,4) null, constraint PK_soreceiptdetail primary key (soreceiptno, fmaid))
 create table a711simulationinquiry (id int not null primary key, item1 varchar(30) null, item2 varchar(30) null, item3 varchar(30) null, fqty1 decimal(18,4) null, fqty2 decimal(18,4) null, fqty3 decimal(18,4) null)

@@ -1047,7 +1047,7 @@ namespace GeneralDataService {
             DataSet resultset=new DataSet();
             DataTable gridrs=new DataTable();
             string strTable="#mbmcx";
-            SqlCommand1.CommandText= "execute getmbmcx '" + escapevalue(prod.ToString().Trim())+ "'," + direction.ToString().Trim() + "," +levelflag.ToString().Trim()+ ",'"+sqlWhere+"'";
+            SqlCommand1.CommandText= "execute getmbmcx '" + escapevalue(prod.ToString().Trim())+ "'," + direction.ToString().Trim() + "," +levelflag.ToString().Trim()+ ",'"+escapevalue(sqlWhere)+"'";
             SqlCommand1.CommandTimeout=TimeOut;
             System.Data.OleDb.OleDbDataAdapter DataAdapter1=new System.Data.OleDb.OleDbDataAdapter(SqlCommand1);
             DataAdapter1.Fill(resultset,strTable);
@@ -1303,7 +1303,7 @@ namespace GeneralDataService {
             switch(obj.GetType().ToString())
             {
                 case "System.String":
-                    ret="'"+obj.ToString()+"'";
+                    ret="'"+escapevalue(obj.ToString())+"'";
                     break;
                 case "System.Double":
                     ret="'"+obj.ToString()+"'";
@@ -1376,15 +1376,18 @@ namespace GeneralDataService {
 					    ds.Tables[dt.TableName].Columns.Add(dc.ColumnName,System.Type.GetType("System.String"));
                 		int tmpindex=0;
 					    foreach(System.Data.DataRow dr in dt.Rows){
-                            if(dr.RowState!=DataRowState.Deleted){
-                                if(dr[dc.ColumnName]!=System.DBNull.Value){
-								    DateTime tmpdate=System.Convert.ToDateTime(dr[dc.ColumnName]);
-								    string tmp=tmpdate.Year.ToString()+"-"+tmpdate.Month.ToString()+"-"+tmpdate.Day.ToString()+ 
-									    " "+tmpdate.Hour.ToString()+":"+tmpdate.Minute.ToString()+":"+tmpdate.Second.ToString();
-								    ds.Tables[dt.TableName].Rows[tmpindex].BeginEdit();
-								    ds.Tables[dt.TableName].Rows[tmpindex][dc.ColumnName]=tmp;
-								    ds.Tables[dt.TableName].Rows[tmpindex].EndEdit();
-                                }
+                            System.Data.DataRow row=ds.Tables[dt.TableName].Rows[tmpindex];
+                            // the copy keeps the row's state, its original date being the same text
+                            if(dr.RowState!=DataRowState.Added){
+                                object[] current=row.RowState==DataRowState.Modified?row.ItemArray:null;
+                                row.RejectChanges();
+                                row[dc.ColumnName]=datetext(dr[dc.ColumnName,DataRowVersion.Original]);
+                                row.AcceptChanges();
+                                if(dr.RowState==DataRowState.Deleted) row.Delete();
+                                if(current!=null) foreach(System.Data.DataColumn col in row.Table.Columns) if(!row[col].Equals(current[col.Ordinal])) row[col]=current[col.Ordinal];
+                            }
+                            if(dr.RowState==DataRowState.Added||dr.RowState==DataRowState.Modified){
+                                row[dc.ColumnName]=datetext(dr[dc.ColumnName]);
 							}
 						    tmpindex++;						
 					    }
@@ -1392,6 +1395,13 @@ namespace GeneralDataService {
 			    }		
 		    }
 			return ds;
+        }
+        private object datetext(object date)
+        {
+            if(date==System.DBNull.Value) return date;
+            DateTime tmpdate=System.Convert.ToDateTime(date);
+            return tmpdate.Year.ToString()+"-"+tmpdate.Month.ToString()+"-"+tmpdate.Day.ToString()+ 
+                " "+tmpdate.Hour.ToString()+":"+tmpdate.Minute.ToString()+":"+tmpdate.Second.ToString();
         }
     }
 }
