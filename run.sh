@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts one of the programs (after setup and a build):
-#   ./run.sh print REPORT.xml                        RemotePrint's example host
+#   ./run.sh print REPORT.xml|URL                    RemotePrint's example host
 #   ./run.sh export REPORT.xml OUT.xls               XmltoExcel.OutputExcel(XmlDocument, file)
 #   ./run.sh export-table DATASET.xml TITLE OUT.xls  XmltoExcel.OutputExcel(DataTable, title, file)
 #   ./run.sh site                                    the site with DataService.asmx, until Ctrl-C
@@ -13,7 +13,8 @@ source tools/setup.sh || exit 1
 dotnet build Backend.slnx -nologo -v:q >/dev/null || exit 1
 cmd=$1; shift
 case "$cmd" in
-  print) exec mono 004_RemotePrint/example/bin/Debug/net48/RemotePrintExample.exe "$(realpath "$1")" ;;
+  print) case "$1" in http://*|https://*) report=$1 ;; *) report=$(realpath "$1") ;; esac
+    exec mono 004_RemotePrint/example/bin/Debug/net48/RemotePrintExample.exe "$report" ;;
   export|export-table) exec mono 004_RemotePrint/example/bin/Debug/net48/RemotePrintExample.exe "$cmd" "$@" ;;
   site) exec tools/site.sh run ;;
   stop) exec tools/site.sh stop ;;

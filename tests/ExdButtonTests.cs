@@ -66,13 +66,13 @@ public class ExdButtonTests
 	public void E1000_PurchaseOrderToNewReceipt()
 	{
 		Seed("insert into hph values ('PO1','V1',N'供应商一',250,1) insert into hph values ('PO2','V1',N'供应商一',10,0)",
-			"insert into hpo values (11,'PO1','A1',N'轴',10,20,5) insert into hpo values (12,'PO1','A2',N'盖',5,10,0)");
+			"insert into hpo values (11,'PO1','A1',N'轴',12.5,20,5) insert into hpo values (12,'PO1','A2',N'盖',5,10,0)");
 		Answer a = Call("load", "hph:where pono='PO1';hpo:where pono='PO1'", "head", "hph", "transcode", "1000");
 		Assert.Empty(a.Messages);
 		Assert.StartsWith(Site + "/ExdButtonExample.aspx?objectname=poreceipt&pk=&mode=mod", a.Redirect);
 		Assert.Equal("PO1", a.Tmp.Tables["poreceipt"].Rows.Cast<DataRow>().Single()["pono"]);
 		DataRow[] lines = a.Tmp.Tables["poreceiptdetail"].Select("", "hpoid");
-		Assert.Equal(new[] { "15 150", "10 50" }, lines.Select(r => Convert.ToDecimal(r["receiveqty"]).ToString("0") + " " + Convert.ToDecimal(r["receiveamount"]).ToString("0")));
+		Assert.Equal(new[] { "15 187.5", "10 50" }, lines.Select(r => Convert.ToDecimal(r["receiveqty"]).ToString("0") + " " + Convert.ToDecimal(r["receiveamount"]).ToString("0.##")));
 		Assert.Equal(">", a.Tmp.Tables["poreceiptdetail"].Columns["receiveqty"].ExtendedProperties["operator"]);
 		// an order not yet confirmed
 		a = Call("load", "hph:where pono='PO2';hpo:where pono='PO2'", "head", "hph", "transcode", "1000");
@@ -136,7 +136,8 @@ public class ExdButtonTests
 	public void E1003_PrintsReceiptThroughRemotePrint()
 	{
 		Seed("insert into receive (receiveno, fromno, vendorname, confirmflag) values ('R3','ff008',N'供应商三',1)",
-			"insert into receivedt values ('R3',1,'A1','D-1',N'轴',2,'01',N'原料库','',N'备注') insert into receivedt values ('R3',2,'A2','D-2',N'盖',4.0,'01',N'原料库','',null)",
+			// 13 lines fill one page exactly
+			string.Join(" ", Enumerable.Range(1, 13).Select(n => "insert into receivedt values ('R3'," + n + ",'A" + n + "','D-" + n + "',N'轴',2,'01',N'原料库','',null)")),
 			"insert into objser (objectcode, cfmprtflag) values ('receive', 1)");
 		string[] common = { "load", string.Format(Receipt, "R3"), "head", "receive", "objectname", "receive", "user", "u1", "transcode", "1003" };
 		Answer a = Call(common);
@@ -144,14 +145,11 @@ public class ExdButtonTests
 		Assert.True(open.Success, a.Body);
 		string reportid = open.Groups[1].Value.Split('=').Last();
 		Assert.EndsWith("/Xml.aspx?reportid=" + reportid, open.Groups[1].Value);
-		string xml = Scalar("select reportdata from reportset where reportid='" + reportid + "'");
 		Assert.Equal("u1", Scalar("select reportowner from reportset where reportid='" + reportid + "'"));
-		// the report loads in PrintControl with its paper and margins and gives one page
-		string file = Path.GetTempFileName();
-		File.WriteAllText(file, xml);
+		// the dialog's URL, served by the site, loads in PrintControl with its paper and margins and gives one page
 		using (Form form = new Form())
 		{
-			RemotePrint.PrintControl control = new RemotePrint.PrintControl { Tag = file };
+			RemotePrint.PrintControl control = new RemotePrint.PrintControl { Tag = open.Groups[1].Value };
 			form.Controls.Add(control);
 			form.Show();
 			Application.DoEvents();

@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # The site on 127.0.0.1:${SITE_PORT:-8080}: nginx in front of fastcgi-mono-server4 (port
-# SITE_PORT+1000), serving SITE_DIR (default 002_GeneralDataService/site, given bin/ from the build
-# and ExdButton's example page), and the web server's admin page stand-in on localhost:7756
-# (SITE_ADMIN=0 leaves it out). The database files live in SQLSERVER_DATA (default: .data/ in the
+# SITE_PORT+1000), serving SITE_DIR (default 002_GeneralDataService/site, given bin/ from the build,
+# ExdButton's example page and the host framework's Xml.aspx), and the web server's admin page
+# stand-in on localhost:7756 (SITE_ADMIN=0 leaves it out). The database files live in SQLSERVER_DATA (default: .data/ in the
 # checkout); a missing database of web.config's catalog is created from the schema script.
 #   tools/site.sh start | stop | run (run stays in front until Ctrl-C)
 top=$(cd "$(dirname "$0")/.." && pwd)
@@ -23,6 +23,7 @@ start() {
   if [ -z "${SITE_DIR:-}" ]; then
     cp "$top"/001_ExdButton/bin/Debug/net48/*.dll "$site/bin/"
     cp "$top"/001_ExdButton/example/ExdButtonExample.aspx "$site/"
+    cp "$top"/stubs/MagicControls/Xml.aspx "$site/"
   fi
   sed -e "s|@PORT@|$SITE_PORT|" -e "s|@FCGI@|$fcgi|" -e "s|@RUN@|$run|g" "$top/tools/nginx.conf" > $run/nginx.conf
   rm -f $run/admin*.conf

@@ -69,7 +69,7 @@ namespace ExdButton
 							newDataRow["itemdesc"] = dataRow["itemdesc"];
 							newDataRow["price"] = dataRow["price"];
 							newDataRow["receiveqty"] = Convert.ToInt32(dataRow["qty"]) - Convert.ToInt32(dataRow["receiveqty"]);
-							newDataRow["receiveamount"] = Convert.ToInt32(dataRow["price"]) * (Convert.ToInt32(dataRow["qty"]) - Convert.ToInt32(dataRow["receiveqty"]));
+							newDataRow["receiveamount"] = Convert.ToDecimal(dataRow["price"]) * (Convert.ToInt32(dataRow["qty"]) - Convert.ToInt32(dataRow["receiveqty"]));
 							myDataSetDetail.Tables[0].Rows.Add(newDataRow);
 							totalQty = totalQty + Convert.ToInt32(newDataRow["receiveqty"].ToString());
 						}
@@ -1179,7 +1179,7 @@ namespace ExdButton
 				string maxrowlines="13";
 
 				//总页数
-				string maxpages=Convert.ToString(prttable_temp.Rows.Count/Convert.ToInt16(maxrowlines)+1).Trim();
+				string maxpages=Convert.ToString(Math.Max(1,(prttable_temp.Rows.Count+Convert.ToInt16(maxrowlines)-1)/Convert.ToInt16(maxrowlines))).Trim();
 
 				//最大行数 
 				string tdbreaknum=Convert.ToString (Convert.ToInt16(maxrowlines)*7+3).Trim();
@@ -1353,7 +1353,7 @@ namespace ExdButton
 				string maxrowlines="13";
 
 				//总页数
-				string maxpages=Convert.ToString(prttable_temp.Rows.Count/Convert.ToInt16(maxrowlines)+1).Trim();
+				string maxpages=Convert.ToString(Math.Max(1,(prttable_temp.Rows.Count+Convert.ToInt16(maxrowlines)-1)/Convert.ToInt16(maxrowlines))).Trim();
 
 				//最大行数 
 				string tdbreaknum=Convert.ToString (Convert.ToInt16(maxrowlines)*7+3).Trim();
