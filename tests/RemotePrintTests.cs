@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -34,6 +35,38 @@ public class RemotePrintTests : IDisposable
 		Document(c).PrintController = preview;
 		H.Call(c, handler, c, EventArgs.Empty);
 		return preview.GetPreviewPageInfo().Length;
+	}
+
+	// Prints (button3) to the default printer: the printout's pages as text, and its page size.
+	static string[] PrintedPages(PrintControl c, out string size)
+	{
+		string[] folders = { Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", "PDF"), "/var/spool/cups-pdf/ANONYMOUS" };
+		DateTime start = DateTime.Now.AddSeconds(-1);
+		H.Call(c, "button3_Click", c, EventArgs.Empty);
+		string pdf = null;
+		for (int i = 0; i < 60 && pdf == null; i++)
+		{
+			Thread.Sleep(500);
+			pdf = folders.Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "*.pdf"))
+				.FirstOrDefault(f => File.GetLastWriteTime(f) >= start);
+		}
+		Assert.NotNull(pdf);
+		Thread.Sleep(1000);
+		size = Regex.Match(Run("pdfinfo", "\"" + pdf + "\""), @"Page size:\s*(\S+ x \S+)").Groups[1].Value;
+		string text = Run("pdftotext", "-layout \"" + pdf + "\" -");
+		File.Delete(pdf);
+		return text.Split('\f').Where(p => p.Trim() != "").ToArray();
+	}
+
+	static string Run(string program, string args)
+	{
+		System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo(program, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+		using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(start))
+		{
+			string output = p.StandardOutput.ReadToEnd();
+			p.WaitForExit();
+			return output;
+		}
 	}
 
 	static XmlDocument Report(string file, Action<XmlDocument> change)
@@ -104,6 +137,9 @@ public class RemotePrintTests : IDisposable
 		H.Call(c, "button1_Click", c, EventArgs.Empty);
 		Assert.True(opened);
 		Assert.NotSame(before, Document(c).DefaultPageSettings);
+		// the margins the dialog showed are kept: startx and starty 10 millimetres
+		Assert.Equal(38, Document(c).DefaultPageSettings.Margins.Left);
+		Assert.Equal(38, Document(c).DefaultPageSettings.Margins.Top);
 	}
 
 	[Fact]
@@ -122,9 +158,14 @@ public class RemotePrintTests : IDisposable
 	public void P3_GridReportBreaksEveryTdbreaknumElementsWithNoTrailingPage()
 	{
 		PrintControl c = Load(Example("grid.xml"));
+		int tables = Table.pc;
 		Assert.Equal(2, RenderPages(c));
+		// each table is drawn, all its rows, and again on a second run
+		Assert.Equal(tables + 2, Table.pc);
+		Assert.Equal(3, Table.count);
 		// a report that ends exactly on a break: 6 elements, 3 to a page
 		Assert.Equal(2, RenderPages(c));
+		Assert.Equal(tables + 4, Table.pc);
 		c = Load(Saved(Report("grid.xml", d => d["root"]["pagesetting"]["tdbreaknum"].InnerText = "4")));
 		Assert.Equal(2, RenderPages(c));
 		c = Load(Saved(Report("grid.xml", d => d["root"]["pagesetting"]["tdbreaknum"].InnerText = "1")));
@@ -158,21 +199,32 @@ public class RemotePrintTests : IDisposable
 	}
 
 	[Fact]
-	public void P4_PrintLeavesAPdfFromTheDefaultPrinter()
+	public void P4_PrintsEveryTextOfEachPageInPortraitAndLandscape()
 	{
-		string[] folders = { Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", "PDF"), "/var/spool/cups-pdf/ANONYMOUS" };
-		DateTime start = DateTime.Now.AddSeconds(-1);
-		PrintControl c = Load(Example("paged.xml"));
-		H.Call(c, "button3_Click", c, EventArgs.Empty);
-		string pdf = null;
-		for (int i = 0; i < 60 && pdf == null; i++)
+		string size;
+		string[] pages = PrintedPages(Load(Example("paged.xml")), out size);
+		Assert.StartsWith("594 x", size);
+		Assert.Equal(3, pages.Length);
+		for (int page = 1; page <= 3; page++)
 		{
-			Thread.Sleep(500);
-			pdf = folders.Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "*.pdf"))
-				.FirstOrDefault(f => File.GetLastWriteTime(f) >= start);
+			string text = pages[page - 1];
+			foreach (string expected in new[] { "入库汇总表", "2026-12-14", "序号", "物料", "数量", "合计", "1625", "审核：", "批准：", "备注：一式两份", "仓库留存", "第", "页/" })
+				Assert.Contains(expected, text);
+			Assert.Equal(page == 1, text.Contains("仓库：原料库（只在第一页）"));
+			for (int row = 10 * page - 9; row <= Math.Min(25, 10 * page); row++)
+				Assert.Matches(row + @"\s+物料 " + row.ToString("00") + @"\s+" + 5 * row + @"\s*\n", text);
 		}
-		Assert.NotNull(pdf);
-		Assert.Equal(3, PrintControl.Pages);
+		// landscape, printed after a preview: every page turned, with its notes, rootline and page number
+		PrintControl c = Load(Saved(Report("paged.xml", d => d["root"]["pagesetting"]["landscape"].InnerText = "true")));
+		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 1500 };
+		timer.Tick += (s, e) => { timer.Stop(); H.Get<PrintPreviewDialog>(c, "printPreviewDialog1").Close(); };
+		timer.Start();
+		H.Call(c, "button2_Click", c, EventArgs.Empty);
+		pages = PrintedPages(c, out size);
+		Assert.StartsWith("841 x", size);
+		Assert.Equal(3, pages.Length);
+		Assert.All(pages, text => Assert.Matches(@"(?s)合计\s+1625.*备注：一式两份.*审核：\s+批准：\s+第", text));
+		Assert.Matches(@"25\s+物料 25\s+125", pages[2]);
 	}
 
 	[Fact]

@@ -1,9 +1,12 @@
 #!/usr/bin/env bash
 # Installs what is missing (Debian packages) and starts the services that the programs and the
-# tests need: an X display (Xvfb :99) and CUPS with the cups-pdf printer "PDF" as the default.
+# tests need: an X display (Xvfb :99) and CUPS with the cups-pdf printer "PDF" as the default;
+# poppler-utils' pdftotext reads the printouts.
 # Sourced by test.sh and run.sh.
 export MONO_IOMAP=all
-pkgs="mono-complete xvfb xauth cups printer-driver-cups-pdf fonts-wqy-zenhei nginx mono-fastcgi-server4 curl"
+# fontconfig with 宋体 and 黑体 resolved to WenQuanYi Zen Hei (tools/fonts.conf)
+export FONTCONFIG_FILE=$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)/fonts.conf
+pkgs="mono-complete xvfb xauth cups printer-driver-cups-pdf fonts-wqy-zenhei nginx mono-fastcgi-server4 curl poppler-utils"
 missing=$(for p in $pkgs; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null || exit 1

@@ -26,6 +26,9 @@ namespace RemotePrint
         private XmlDocument doc = new XmlDocument();
         public static int Pages=1;
         public int tdrowno = 0;
+        // Fonts are drawn this much larger (see pd_PrintPage).
+        public static float FontScale=1;
+        static readonly bool Mono=Type.GetType("Mono.Runtime")!=null;
 
         [DllImport("kernel32")]
         public static extern void GetWindowsDirectory(StringBuilder WinDir,int count);
@@ -128,6 +131,16 @@ namespace RemotePrint
         private void pd_PrintPage(object sender, PrintPageEventArgs ev)
         {
             Graphics g=ev.Graphics;
+            // Mono places text on a printed page (not the preview) in points, and drops text drawn in a
+            // rectangle: the page is drawn in points, hundredths of an inch scaled to them, and fonts as
+            // much larger.
+            FontScale=1;
+            if(Mono && !printDocument1.PrintController.IsPreview)
+            {
+                g.PageUnit=GraphicsUnit.Point;
+                g.ScaleTransform(0.72f,0.72f);
+                FontScale=1/0.72f;
+            }
             bool flag=false;
             PrintElement parser=null;
             //分界模式，0=分页报表；1=DATAGRID
@@ -177,12 +190,12 @@ namespace RemotePrint
                     }
                 }
                 //打印制表时间
-                Font ft=new Font("宋体",10);
+                Font ft=new Font("宋体",10*FontScale);
                 SolidBrush brush=new SolidBrush(Color.Black);
                 g.DrawString(reporttime,ft,brush,ev.MarginBounds.Right-200,ev.MarginBounds.Top);
                 //打印需已批准
 
-                ft=new Font("宋体",12);
+                ft=new Font("宋体",12*FontScale);
                 brush=new SolidBrush(Color.Black);
                 g.DrawString(rootline,ft,brush,ev.MarginBounds.Width/2+ev.MarginBounds.Left-60,ev.PageBounds.Height-100);
 
@@ -190,7 +203,7 @@ namespace RemotePrint
                 if(pageflag=="1")
                 {
 
-                    ft=new Font("黑体",12);
+                    ft=new Font("黑体",12*FontScale);
                     brush=new SolidBrush(Color.Black);
                     g.DrawString("第 "+Pages.ToString()+" 页/共 "+maxpages.ToString()+" 页",ft,brush,ev.MarginBounds.Width/2+ev.MarginBounds.Left-60,ev.PageBounds.Height-60);
                 }
@@ -204,7 +217,7 @@ namespace RemotePrint
                         i=i-20;
                         FontStyle fs=new FontStyle();
                         fs|=FontStyle.Bold;
-                        ft=new Font("宋体",10,fs);
+                        ft=new Font("宋体",10*FontScale,fs);
                         brush=new SolidBrush(Color.Black);
                         g.DrawString(node.InnerText,ft,brush,left_pm,i);
                     }
@@ -229,6 +242,8 @@ namespace RemotePrint
                     int left_pm=printDocument1.DefaultPageSettings.Margins.Left;
                     //得到表格对象
                     parser=Parser.CreateElement(tbnode,top_pm,left_pm);
+                    // each table of a grid report starts at its first row
+                    Table.count=0;
                     try
                     {
                         parser.Draw(g);
@@ -263,9 +278,10 @@ namespace RemotePrint
             // 页面设置
             pageSetupDialog1.Document=printDocument1;
             Margins margins=printDocument1.DefaultPageSettings.Margins;
-            // On metric systems the page setup dialog reads margins as tenths of a millimetre
-            // rather than hundredths of an inch. For example, 23 becomes about 58.
-            if(RegionInfo.CurrentRegion.IsMetric)
+            // On metric systems Windows' page setup dialog reads margins as tenths of a millimetre
+            // rather than hundredths of an inch. For example, 23 becomes about 58. Mono's dialog
+            // converts them itself.
+            if(RegionInfo.CurrentRegion.IsMetric && !Mono)
             {
                 // 设置显示单位
                 margins=PrinterUnitConvert.Convert(margins,PrinterUnit.Display,PrinterUnit.TenthsOfAMillimeter);
@@ -288,6 +304,10 @@ namespace RemotePrint
             Pages=1;
             tdrowno=0;
             // 打印预览
+            // The preview dialog leaves its own print controller on the document: printing goes on
+            // with the document's.
+            PrintController controller=printDocument1.PrintController;
+            PageSettings settings=MonoLandscape();
             try
             {
                 this.Cursor=Cursors.WaitCursor;
@@ -298,6 +318,8 @@ namespace RemotePrint
             {
                 label1.Text=error.Message;
             }
+            printDocument1.PrintController=controller;
+            printDocument1.DefaultPageSettings=settings;
         }
 
         private void button3_Click(object sender, System.EventArgs e)
@@ -307,6 +329,7 @@ namespace RemotePrint
             Pages=1;
             tdrowno=0;
             // 打印
+            PageSettings settings=MonoLandscape();
             try
             {
                 printDocument1.Print();
@@ -315,6 +338,23 @@ namespace RemotePrint
             {
                 label1.Text=error.Message;
             }
+            printDocument1.DefaultPageSettings=settings;
+        }
+
+        // Mono previews a landscape page as portrait and prints it rotated with portrait bounds: there
+        // the document takes a copy of its page settings, portrait on paper of the same size turned.
+        // Returns the settings to restore.
+        private PageSettings MonoLandscape()
+        {
+            PageSettings settings=printDocument1.DefaultPageSettings;
+            if(Mono && settings.Landscape)
+            {
+                PageSettings turned=(PageSettings)settings.Clone();
+                turned.Landscape=false;
+                turned.PaperSize=new PaperSize(settings.PaperSize.PaperName,settings.PaperSize.Height,settings.PaperSize.Width);
+                printDocument1.DefaultPageSettings=turned;
+            }
+            return settings;
         }
 
         private void tb_ButtonClick(object sender, ToolStripItemClickedEventArgs e)
@@ -591,7 +631,7 @@ namespace RemotePrint
             if(td.Attributes["u"].InnerText=="true")
                 fontstyle=fontstyle | FontStyle.Underline;
 
-            Font drawfont=new Font(td.Attributes["fontname"].InnerText,float.Parse(td.Attributes["fontsize"].InnerText),fontstyle);
+            Font drawfont=new Font(td.Attributes["fontname"].InnerText,float.Parse(td.Attributes["fontsize"].InnerText)*PrintControl.FontScale,fontstyle);
             brush=new SolidBrush(Color.FromName(td.Attributes["fontcolor"].InnerText));
 
             StringFormat sf=new StringFormat();

@@ -41,7 +41,7 @@ namespace RemotePrint
             if (text.Attributes["u"].InnerText == "true")
                 fontstyle |= FontStyle.Underline;
             Font font = new Font(text.Attributes["fontname"].InnerText,
-                float.Parse(text.Attributes["fontsize"].InnerText), fontstyle);
+                float.Parse(text.Attributes["fontsize"].InnerText) * PrintControl.FontScale, fontstyle);
             Brush brush = new SolidBrush(Color.FromName(text.Attributes["fontcolor"].InnerText));
 
             // Layout coordinates are offsets from the element's origin, e.g. x=10 with Left=50
