@@ -24,7 +24,7 @@ static class H
 	// A new database from the schema script, in a folder of its own, as the site's start does.
 	public static void FreshDatabase()
 	{
-		string folder = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
+		string folder = Path.Combine(Path.GetTempPath(), "backend-tests", Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("SQLSERVER_DATA", folder);
 		string script = File.ReadAllText(Path.Combine(Root, "002_GeneralDataService/database/magicwhs.sql"));
 		foreach (string batch in System.Text.RegularExpressions.Regex.Split(script, @"^\s*GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline))
