@@ -37,6 +37,15 @@ public class RemotePrintTests : IDisposable
 		return preview.GetPreviewPageInfo().Length;
 	}
 
+	// Opens the preview dialog (button2) and closes it once it has drawn its pages.
+	static void Preview(PrintControl c)
+	{
+		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 1500 };
+		timer.Tick += (s, e) => { timer.Stop(); H.Get<PrintPreviewDialog>(c, "printPreviewDialog1").Close(); };
+		timer.Start();
+		H.Call(c, "button2_Click", c, EventArgs.Empty);
+	}
+
 	// Prints (button3) to the default printer: the printout's pages as text, and its page size.
 	static string[] PrintedPages(PrintControl c, out string size)
 	{
@@ -146,10 +155,7 @@ public class RemotePrintTests : IDisposable
 	public void P3_PreviewOfPagedReportShowsEveryTablePage()
 	{
 		PrintControl c = Load(Example("paged.xml"));
-		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 1500 };
-		timer.Tick += (s, e) => { timer.Stop(); H.Get<PrintPreviewDialog>(c, "printPreviewDialog1").Close(); };
-		timer.Start();
-		H.Call(c, "button2_Click", c, EventArgs.Empty);
+		Preview(c);
 		Assert.Equal(3, PrintControl.Pages);
 		Assert.Equal(25, Table.count);
 	}
@@ -216,10 +222,7 @@ public class RemotePrintTests : IDisposable
 		}
 		// landscape, printed after a preview: every page turned, with its notes, rootline and page number
 		PrintControl c = Load(Saved(Report("paged.xml", d => d["root"]["pagesetting"]["landscape"].InnerText = "true")));
-		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 1500 };
-		timer.Tick += (s, e) => { timer.Stop(); H.Get<PrintPreviewDialog>(c, "printPreviewDialog1").Close(); };
-		timer.Start();
-		H.Call(c, "button2_Click", c, EventArgs.Empty);
+		Preview(c);
 		pages = PrintedPages(c, out size);
 		Assert.StartsWith("841 x", size);
 		Assert.Equal(3, pages.Length);

@@ -2,8 +2,9 @@
 # The site on 127.0.0.1:${SITE_PORT:-8080}: nginx in front of fastcgi-mono-server4 (port
 # SITE_PORT+1000), serving SITE_DIR (default 002_GeneralDataService/site, given bin/ from the build,
 # ExdButton's example page and the host framework's Xml.aspx), and the web server's admin page
-# stand-in on localhost:7756 (SITE_ADMIN=0 leaves it out). The database files live in SQLSERVER_DATA (default: .data/ in the
-# checkout); a missing database of web.config's catalog is created from the schema script.
+# stand-in on localhost:7756 (SITE_ADMIN=0 leaves it out). The database files live in
+# SQLSERVER_DATA (default: .data/ in the checkout); a missing database of web.config's catalog is
+# created from the schema script.
 #   tools/site.sh start | stop | run (run stays in front until Ctrl-C)
 top=$(cd "$(dirname "$0")/.." && pwd)
 site=${SITE_DIR:-$top/002_GeneralDataService/site}
