@@ -78,7 +78,8 @@ public class DataServiceTests
 	[Fact]
 	public void G5_ReadsEntityWithTitlesAndKeys()
 	{
-		Service().ExecuteNonQuery("insert into gridtitle (tablename, lang, columnname, title, titlelength) values ('dt','cn','qty',N'数量',8)", 30);
+		// a title row for a column the entity no longer has is passed over
+		Service().ExecuteNonQuery("insert into gridtitle (tablename, lang, columnname, title, titlelength) values ('dt','cn','qty',N'数量',8) insert into gridtitle (tablename, lang, columnname, title) values ('dt','cn','gone',N'旧栏')", 30);
 		DataTable dt = Service().GetEntityEx("dt", 30, "cn").Tables["dt"];
 		Assert.Equal("数量", dt.Columns["qty"].ExtendedProperties["title"]);
 		Assert.Equal("8", dt.Columns["qty"].ExtendedProperties["titlelength"]);
@@ -148,14 +149,15 @@ public class DataServiceTests
 		DataSet result = Service().UpdateEntitySql(ds, "dt", 30);
 		Assert.Equal((short)1, result.Tables["ret"].Rows[0]["ret"]);
 		string[] sql = result.Tables["sql"].Rows.Cast<DataRow>().Select(r => r["sql"].ToString()).ToArray();
-		// a null column is left out of the statement
-		Assert.Equal("UPDATE dt SET HNO ='H1', LINE ='1',QTY='8' WHERE 1=1 AND hno='H1' AND line='1' ", sql[0]);
+		// a column cleared to null is set to NULL
+		Assert.Equal("UPDATE dt SET HNO ='H1', LINE ='1', PART =NULL,QTY='8' WHERE 1=1 AND hno='H1' AND line='1' ", sql[0]);
 		Assert.Equal("DELETE FROM dt WHERE 1=1 AND hno='H1' AND line='2' ", sql[1]);
 		Assert.Equal("INSERT INTO DT (HNO , LINE , PART ) VALUES ('H1','5','C''9')", sql[2]);
 		DataSet run = new DataSet();
 		run.Tables.Add(result.Tables["sql"].Copy());
 		Assert.Equal("ok", Service().TransactionNonQueryEx(run, 30));
 		Assert.Equal("C'9", Service().ExecuteScalar("select part from dt where line=5", 30));
+		Assert.Equal("", Service().ExecuteScalar("select part from dt where line=1", 30));
 	}
 
 	[Fact]
@@ -164,6 +166,7 @@ public class DataServiceTests
 		View("vplain", false);
 		DataSet ds = Service().GetEntity("vplain", 30);
 		Assert.Equal((short)-5, Service().UpdateMutipleEntitySql(ds, "vplain", 30, "vplain", "hno", "hno").Tables["ret"].Rows[0]["ret"]);
+		Assert.Equal((short)-5, Service().UpdateMutipleEntitySql(ds, "dt", 30, "dt", "hno", "hno").Tables["ret"].Rows[0]["ret"]);
 	}
 
 	[Fact]
@@ -183,11 +186,15 @@ public class DataServiceTests
 		DataTable t = ds.Tables.Add("imported");
 		t.Columns.Add("name", typeof(string));
 		t.Columns.Add("value", typeof(double));
-		t.Rows.Add("a", 1.5);
-		t.Rows.Add("O'Brien", 2.5);
+		t.Columns.Add("count", typeof(int));
+		t.Columns.Add("day", typeof(DateTime));
+		t.Rows.Add("a", 1.5, 3, new DateTime(2026, 12, 1));
+		t.Rows.Add("O'Brien", 2.5, 4, DBNull.Value);
 		Assert.Equal("imported", Service().DataTable2Table(ds, "imported"));
 		Assert.Equal("4", Service().ExecuteScalar("select sum(value) from imported", 30));
 		Assert.Equal("2.5", Service().ExecuteScalar("select value from imported where name='O''Brien'", 30));
+		Assert.Equal("7", Service().ExecuteScalar("select sum(count) from imported", 30));
+		Assert.Equal(new DateTime(2026, 12, 1), Service().GetEntityWhere("imported", 30, "where day is not null").Tables[0].Rows[0]["day"]);
 	}
 
 	[Fact]

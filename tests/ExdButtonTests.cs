@@ -176,9 +176,9 @@ public class ExdButtonTests
 			"insert into fonhand values ('KC1',N'螺母','S-1',7,0,7) insert into fonhand values ('KC2',N'垫圈','S-2',10,5,10)",
 			"insert into a711simulationinquiry (id) values (1)");
 		string load = "a711simulationinquiry;a711simulation:where 1=0";
-		// from stock: 3.5 sets; KC1 is used up
+		// from stock: 3.5 sets, 3 of them whole; KC1 is used up
 		Answer a = Call("load", load, "text.a711simulationinquiry.item1", "K1", "transcode", "1004");
-		Assert.Equal("4", a.Tables.Tables["a711simulationinquiry"].Columns["fqty1"].ExtendedProperties["text"]);
+		Assert.Equal("3", a.Tables.Tables["a711simulationinquiry"].Columns["fqty1"].ExtendedProperties["text"]);
 		Assert.Equal(1, a.Refreshed);
 		DataRow row = a.Tables.Tables["a711simulation"].Rows.Cast<DataRow>().Single();
 		Assert.Equal("KC1 S-1 0", row["item"] + " " + row["drawno"] + " " + Convert.ToDecimal(row["excess"]).ToString("0"));
@@ -194,10 +194,10 @@ public class ExdButtonTests
 	{
 		Seed("insert into item (item, itemdesc, itemsize) values ('T1',N'甲','S-1') insert into item (item, itemdesc, itemsize) values ('T2',N'乙','S-2') insert into item (item, itemdesc, itemsize) values ('T3',N'丙','S-3') insert into item (item, itemdesc, itemsize) values ('TC',N'共用件','S-C')",
 			"insert into mbm values ('T1','TC',1) insert into mbm values ('T2','TC',2) insert into mbm values ('T3','TC',3)",
-			"insert into fonhand values ('TC',N'共用件','S-C',20,0,20)", "insert into a711simulationinquiry (id) values (2)");
+			"insert into fonhand values ('TC',N'共用件','S-C',22,0,22)", "insert into a711simulationinquiry (id) values (2)");
 		string load = "a711simulationinquiry:where id=2;a711simulation:where 1=0";
 		string[] parts = { "text.a711simulationinquiry.item1", "T1", "text.a711simulationinquiry.item2", "T2", "text.a711simulationinquiry.item3", "T3" };
-		// 20 less 2 for part one and 2*3 for part two leaves 12: 4 sets of part three
+		// 22 less 2 for part one and 2*3 for part two leaves 14: 4 whole sets of part three
 		Answer a = Call(parts.Concat(new[] { "load", load, "text.a711simulationinquiry.fqty1", "2", "text.a711simulationinquiry.fqty2", "3", "transcode", "1006" }).ToArray());
 		Assert.Empty(a.Messages);
 		Assert.Equal("4", a.Tables.Tables["a711simulationinquiry"].Columns["fqty3"].ExtendedProperties["text"]);
@@ -251,10 +251,13 @@ public class ExdButtonTests
 		Seed("insert into iclas values ('IM',N'整机',1) insert into item (item, itemdesc, iclas) values ('SN1',N'手机','IM')",
 			"insert into imeimenu values ('m9','receive','receivedt','qty','confirmflag','item','line','warehouseno','1')",
 			"insert into receive (receiveno, confirmflag) values ('R9',0) insert into receivedt (receiveno, line, item, qty, warehouseno) values ('R9',1,'A1',1,'01') insert into receivedt (receiveno, line, item, qty, warehouseno) values ('R9',2,'SN1',2,'01')",
-			"insert into serialno values ('X1','1','receivedt','SN1','01','1','2026-11-01') insert into serialno values ('X2','1','receivedt','SN1','01','1','2026-11-02')");
+			"insert into serialno values ('X1','1','receivedt','SN1','01','1','2026-11-01') insert into serialno values ('X2','1','receivedt','SN1','01','1','2026-11-02')",
+			"insert into item (item, itemdesc, iclas) values ('CABLE-5''',N'线缆','IM') insert into receivedt (receiveno, line, item, qty, warehouseno) values ('R9',3,'CABLE-5''',1,'01')");
 		string[] common = { "load", string.Format(Receipt, "R9"), "head", "receive", "menuid", "m9", "objectname", "receive", "entitytype", "1", "gridtable", "receivedt", "transcode", "1101" };
 		Answer a = Call(common.Concat(new[] { "row", "1" }).ToArray());
 		Assert.Contains("SerialNoCard.aspx?id=2&num=2&slen=15&inoutflag=1&mastertab=receivedt&part=SN1&whs=01&serials=X2-X1-'", a.Body);
+		// a part number holding an apostrophe goes into the URL encoded
+		Assert.Contains("&part=CABLE-5%27&whs=01&serials='", Call(common.Concat(new[] { "row", "2" }).ToArray()).Body);
 		// no row selected; a part whose class takes no serial numbers
 		Assert.DoesNotContain("SerialNoCard", Call(common).Body);
 		Assert.Equal(new[] { "本料号不属于必须录入序列号的分类，请检查料号分类是否正确！" }, Call(common.Concat(new[] { "row", "0" }).ToArray()).Messages);

@@ -297,5 +297,8 @@ public class RemotePrintTests : IDisposable
 		Assert.Equal("物料 01", cells[3][3]);
 		Assert.Equal("125", cells[27][14]);
 		Assert.Equal("合计", cells[28][0]);
+		// an export that can't be saved takes the wait cursor off again
+		Assert.ThrowsAny<IOException>(() => new XmltoExcel().OutputExcel(doc, "/nonexistent/report.xls"));
+		Assert.Equal(Cursors.Default, Cursor.Current);
 	}
 }

@@ -307,7 +307,7 @@ namespace ExdButton
 							{
 								SetQty = "0";
 							}
-							ButtonArray1.SetProperty(dataSet1.Tables["a711simulationinquiry"].Columns["fqty1"],"text",System.Convert.ToString(System.Convert.ToInt16(System.Convert.ToDecimal(SetQty))));
+							ButtonArray1.SetProperty(dataSet1.Tables["a711simulationinquiry"].Columns["fqty1"],"text",System.Convert.ToString(System.Convert.ToInt16(Math.Floor(System.Convert.ToDecimal(SetQty)))));
 							string Qty = SetQty;
 
 							sqlFind="select ' ' nouse,item,itemdesc,itemsize drawno,fmin,fqty,onhand,shortqty fshort,afqty excess from ";
@@ -447,7 +447,7 @@ namespace ExdButton
 						{
 							SetQty = "0";
 						}
-						ButtonArray1.SetProperty(dataSet1.Tables["a711simulationinquiry"].Columns["fqty3"],"text",System.Convert.ToString(System.Convert.ToInt16(System.Convert.ToDecimal(SetQty))));
+						ButtonArray1.SetProperty(dataSet1.Tables["a711simulationinquiry"].Columns["fqty3"],"text",System.Convert.ToString(System.Convert.ToInt16(Math.Floor(System.Convert.ToDecimal(SetQty)))));
 
 						sqlFind="select m.*,n.fqty from (select ' ' nouse,item,itemdesc,itemsize drawno,fmin,shortqty fshort,afqty excess from ";
 						sqlFind+="(select e.bprod,e.bchld,e.fqty,e.fmin,e.afqty,e.shortqty from ";
@@ -796,14 +796,14 @@ namespace ExdButton
 							myDataAccess.Dispose();
 
 							//跳转到序列号录入界面
-							string yrlt="<script language=javascript>window.showModelessDialog('SerialNoCard.aspx?id=" + theId 
+							string yrlt="<script language=javascript>window.showModelessDialog('SerialNoCard.aspx?id=" + this.Page.Server.UrlEncode(theId) 
 								+ "&num=" + num 
 								+ "&slen=" + stringserlen 
 								+ "&inoutflag=" + rValidFlag 
 								+ "&mastertab=" + MasterTab 
-								+ "&part=" + part 
-								+ "&whs=" + whs 
-								+ "&serials=" + availSerials  
+								+ "&part=" + this.Page.Server.UrlEncode(part) 
+								+ "&whs=" + this.Page.Server.UrlEncode(whs) 
+								+ "&serials=" + this.Page.Server.UrlEncode(availSerials)  
 								+ "',window);</script>";
 							this.Page.Response.Write(yrlt);
 						}
@@ -1111,7 +1111,7 @@ namespace ExdButton
 		    public void MessageBox(string Message)
 		    {
 				//message中出现回车换行字符会使JavaScript失败
-				string Messagetmp=Message.Replace("\n","").Replace("\r","").Replace("\\","\\\\").Replace("'","\\'");
+				string Messagetmp=Message.Replace("\n","").Replace("\r","").Replace("\\","\\\\").Replace("'","\\'").Replace("<","\\x3c");
 
 				this.Page.Response.Write("<script language=javascript>alert('" +  Messagetmp + "');</script>");
 		    }

@@ -59,18 +59,25 @@ namespace GeneralDataService {
             string oldstrSetting=System.Configuration.ConfigurationSettings.AppSettings["dsn"];
             int y=oldstrSetting.ToLower().IndexOf("catalog=")+8;
             int x=oldstrSetting.ToLower().IndexOf(";",y);
+            if(x<0) x=oldstrSetting.Length;
             string strprefix=oldstrSetting.Substring(0,y);
             string strsufix=oldstrSetting.Substring(x);
             string strSetting=strprefix+databasename+strsufix;
             connection1.ConnectionString = strSetting;
-            connection1.Open();
-            Command1.Connection = connection1;
+            try{
+                connection1.Open();
+                Command1.Connection = connection1;
       
-            Command1.CommandText=sql;
-            SqlFitProvider(Command1);
-            Command1.CommandTimeout=timeout;
-            int i=Command1.ExecuteNonQuery();
-            return(i);
+                Command1.CommandText=sql;
+                SqlFitProvider(Command1);
+                Command1.CommandTimeout=timeout;
+                int i=Command1.ExecuteNonQuery();
+                return(i);
+            }finally{
+                Command1.Dispose();
+                connection1.Close();
+                connection1.Dispose();
+            }
         }
 
         [System.Web.Services.WebMethodAttribute()]
@@ -210,7 +217,7 @@ namespace GeneralDataService {
             DataSet resultset=new DataSet();
             DataTable gridrs=new DataTable();
             SqlCommand1.CommandText="select xtype from sysobjects where name='" + escapevalue(EntityName) +"'" ;
-            if(SqlCommand1.ExecuteScalar().ToString().Trim()=="P"){
+            if(System.Convert.ToString(SqlCommand1.ExecuteScalar()).Trim()=="P"){
                 SqlCommand1.CommandType=System.Data.CommandType.StoredProcedure;
                 SqlCommand1.CommandText=EntityName;
                 }else{
@@ -230,6 +237,7 @@ namespace GeneralDataService {
             DataAdapter1.SelectCommand = SqlCommand1;
             DataAdapter1.Fill(gridrs);
             foreach(System.Data.DataRow dr in gridrs.Rows){
+                if(resultset.Tables[EntityName].Columns[dr["columnname"].ToString().Trim()]==null) continue;
                 if(dr["columnname"].ToString()!="")
                  SetProperty(resultset.Tables[EntityName].Columns[dr["columnname"].ToString().Trim()],"columnname",dr["columnname"].ToString().Trim());
                 if(dr["title"].ToString()!="")
@@ -321,8 +329,8 @@ namespace GeneralDataService {
                                     }
                                     string strvalue=strProps.Substring(firstindexs,lastindexs-firstindexs);
                                     string replacename;
-                                    if(strvalue.ToUpper().IndexOf("AS")>0){
-                                        replacename=strvalue.Substring(strvalue.ToUpper().IndexOf("AS")+2).Trim();                                        
+                                    if(strvalue.ToUpper().IndexOf(" AS ")>0){
+                                        replacename=strvalue.Substring(strvalue.ToUpper().IndexOf(" AS ")+4).Trim();                                        
                                         keys+=replacename+",";
                                     }else{
                                         int z=DataReader.GetString(0).Trim().IndexOf(".");
@@ -354,8 +362,8 @@ namespace GeneralDataService {
                                     }
                                     string strvalue=strProps.Substring(firstindexs,lastindexs-firstindexs);
                                     string replacename;
-                                    if(strvalue.ToUpper().IndexOf("AS")>0){
-                                        replacename=strvalue.Substring(strvalue.ToUpper().IndexOf("AS")+2).Trim();                                        
+                                    if(strvalue.ToUpper().IndexOf(" AS ")>0){
+                                        replacename=strvalue.Substring(strvalue.ToUpper().IndexOf(" AS ")+4).Trim();                                        
                                         keys+=replacename+",";
                                     }else{
                                         int z=DataReader.GetString(0).Trim().IndexOf(".");
@@ -376,7 +384,7 @@ namespace GeneralDataService {
             DataSet resultset=new DataSet();
             DataTable gridrs=new DataTable();
             SqlCommand1.CommandText="select xtype from sysobjects where name='" + escapevalue(EntityName) +"'" ;
-            if(SqlCommand1.ExecuteScalar().ToString().Trim()=="P"){
+            if(System.Convert.ToString(SqlCommand1.ExecuteScalar()).Trim()=="P"){
                 SqlCommand1.CommandType=System.Data.CommandType.StoredProcedure;
                 SqlCommand1.CommandText=EntityName;
                 }else{
@@ -493,7 +501,7 @@ namespace GeneralDataService {
             SqlCommand1.Connection=cn;
             cmdTmp.CommandText="select text from syscomments where id in (select id from sysobjects where name='" + escapevalue(EntityName.Trim()) +"' and xtype='V')"; 
             cmdTmp.Connection=cn;
-            string viewsource=(string)cmdTmp.ExecuteScalar();
+            string viewsource=System.Convert.ToString(cmdTmp.ExecuteScalar());
             if (viewsource.ToUpper().IndexOf("SCHEMABINDING")>0){
                 return true;
             }else{
@@ -709,10 +717,7 @@ namespace GeneralDataService {
                                     if(nexti1<0){
                                         TmpColumnname=mstrColumns.Substring(tmpnexti1).Trim();
                                         if(dr[TmpColumnname.ToString().Trim()]==System.DBNull.Value){
-                                            if(sqlUpdate.IndexOf(",")>0) {                                                                                                                
-                                                sqlUpdate=sqlUpdate.Substring(0,sqlUpdate.Length-1);                                                    
-                                            }
-                                            sqlUpdate+=" WHERE 1=1 ";
+                                            sqlUpdate+=TmpColumnname+"=NULL WHERE 1=1 ";
                                         }else{
                                             sqlUpdate+=TmpColumnname+"='"+formaterowcol(dr[TmpColumnname.ToString().Trim()].ToString())+"' "+"WHERE 1=1 ";
                                         }
@@ -721,6 +726,8 @@ namespace GeneralDataService {
                                         TmpColumnname=mstrColumns.Substring(tmpnexti1,nexti1-tmpnexti1);
                                         if(dr[TmpColumnname.ToString().Trim()]!=System.DBNull.Value){
                                             sqlUpdate+=TmpColumnname+"='"+formaterowcol(dr[TmpColumnname.ToString().Trim()].ToString())+"',";                                                
+                                        }else{
+                                            sqlUpdate+=TmpColumnname+"=NULL,";
                                         }
                                         tmpnexti1=nexti1+1;
                                     }
@@ -950,10 +957,7 @@ namespace GeneralDataService {
                                     if(nexti1<0){
                                         TmpColumnname=mstrColumns.Substring(tmpnexti1).Trim();
                                         if(tmpdr[TmpColumnname.ToString().Trim()]==System.DBNull.Value){
-                                            if(sqlUpdate.IndexOf(",")>0) {                                                                                                                
-                                                sqlUpdate=sqlUpdate.Substring(0,sqlUpdate.Length-1);                                                    
-                                            }
-                                            sqlUpdate+=" WHERE 1=1 ";
+                                            sqlUpdate+=TmpColumnname+"=NULL WHERE 1=1 ";
                                         }else{
                                             sqlUpdate+=TmpColumnname+"='"+formaterowcol(tmpdr[TmpColumnname.ToString().Trim()].ToString())+"' "+"WHERE 1=1 ";
                                         }
@@ -962,6 +966,8 @@ namespace GeneralDataService {
                                         TmpColumnname=mstrColumns.Substring(tmpnexti1,nexti1-tmpnexti1);
                                         if(tmpdr[TmpColumnname.ToString().Trim()]!=System.DBNull.Value){
                                             sqlUpdate+=TmpColumnname+"='"+formaterowcol(tmpdr[TmpColumnname.ToString().Trim()].ToString())+"',";                                                
+                                        }else{
+                                            sqlUpdate+=TmpColumnname+"=NULL,";
                                         }
                                         tmpnexti1=nexti1+1;
                                     }
@@ -1056,6 +1062,7 @@ namespace GeneralDataService {
             DataAdapter1.SelectCommand = SqlCommand1;
             DataAdapter1.Fill(gridrs);
             foreach(System.Data.DataRow dr in gridrs.Rows){
+                if(resultset.Tables[strTable].Columns[dr["columnname"].ToString().Trim()]==null) continue;
                 if(dr["columnname"].ToString()!="")
                  SetProperty(resultset.Tables[strTable].Columns[dr["columnname"].ToString().Trim()],"columnname",dr["columnname"].ToString().Trim());
                 if(dr["title"].ToString()!="")
@@ -1261,16 +1268,20 @@ namespace GeneralDataService {
             foreach(System.Data.DataRow row in rows)
             {
                 sql=sqlwhere;
+                cmd.Parameters.Clear();
                 for(int j=0;j<i;j++)
                 {
                     if(j==0)
                     {
-                        sql+=Obj2Str(row[j]);
+                        sql+="?";
                     }
                     else
                     {
-                        sql+=","+Obj2Str(row[j]);
+                        sql+=",?";
                     }
+                    System.Data.Common.DbParameter value=cmd.CreateParameter();
+                    value.Value=row[j];
+                    cmd.Parameters.Add(value);
                 }
                 sql+=")";
                 cmd.CommandText=sql;
@@ -1290,6 +1301,21 @@ namespace GeneralDataService {
                     break;
                 case "System.Double":
                     ret="float";
+                    break;
+                case "System.Int16":
+                    ret="smallint";
+                    break;
+                case "System.Int32":
+                    ret="int";
+                    break;
+                case "System.Int64":
+                    ret="bigint";
+                    break;
+                case "System.Decimal":
+                    ret="decimal(38,8)";
+                    break;
+                case "System.DateTime":
+                    ret="datetime";
                     break;
                 default:
                     ret="unknown DataType";

@@ -236,6 +236,8 @@ namespace dornefen
 			System.IO.Stream resdatastream=response.GetResponseStream();
 			System.IO.StreamReader reader=new System.IO.StreamReader(resdatastream);
 			string htmlstring=reader.ReadToEnd();
+			reader.Close();
+			response.Close();
 			int sum1=htmlstring.ToLower().IndexOf("porttextbox");
 			string sum2=htmlstring.ToLower().Substring(sum1);
 			int sum3=sum2.IndexOf("value=\"");
@@ -275,30 +277,37 @@ namespace dornefen
 		
 			SqlCommand PubSqlCmd=new SqlCommand(installsql,PubConn);
 			PubConn.ConnectionString=ConnectionString;
-			PubSqlCmd.Connection.Open();
-			PubSqlCmd.CommandTimeout=1000000;
-			PubSqlCmd.ExecuteNonQuery();
-			installsql="use master exec sp_grantlogin N'NT AUTHORITY\\NETWORK SERVICE' exec sp_defaultdb N'NT AUTHORITY\\NETWORK SERVICE', N'master' exec sp_addsrvrolemember N'NT AUTHORITY\\NETWORK SERVICE', sysadmin ";
-			PubSqlCmd.CommandText=installsql;
-			PubSqlCmd.ExecuteNonQuery();
-			String menumodify="update menumaster set menustat=0 where menuid in ('8b','5bi','5bf','62c','636','6{','66','6z2','78','79','312','313','314','322','325','326','327','77','5bh','38','62b','37','321','323','60','62e','633','76','515','11','12','13','14','15','18','51:','31','32','35','20','5c','5b2','5ba','5b6','5b4','5b1','5bb','5be','61','62','631','517','8j','8f','64','637','635','75','74','5d','5b','54','1','50','58') delete  from todolist where todomenuid in ('482','42','481','412','12','152','151','112')";
-			String paraviews="update obe set gfilter='parano not in (''01'',''02'',''05'',''06'',''08'',''10'',''35'',''40'',''43'',''45'',''42'',''21'',''24'',''34'',''36'',''13'',''14'',''03'',''04'',''07'',''09'',''12'',''23'',''29'',''32'',''33'',''28'')' where menuid='81' and objectname='paraviewmanager'";
-			String objser="update obe set gfilter='objectcode not in (''soreceipt'',''laborticket'',''so'',''so1'',''soin'',''flow'',''po'',''poreceipt'',''rp'',''acp'',''cacr'',''co'',''inv'',''rcp'',''ro'',''rtp'',''stockreceipt'')',gorder='',listlines='' where menuid='8d' and objectname='objsermanager'";
-			String tablename="update menumaster set menudesc='出库单' where menuid='39' update menumaster set menudesc='入库单' where menuid='3a' update menumaster set menudesc='出库单维护' where menuid='3c' update menumaster set menudesc='入库单维护' where menuid='3d' UPDATE objdes SET  OBJECTNAME ='入库单' WHERE 1=1 AND objectcode='inreceipt' AND lang='cn' UPDATE objdes SET  OBJECTNAME ='入库单查询' WHERE 1=1 AND objectcode='inreceiptinquiry' AND lang='cn' UPDATE objdes SET OBJECTNAME ='入库单列表' WHERE 1=1 AND objectcode='inreceiptmanager' AND lang='cn' UPDATE objdes SET OBJECTNAME ='出库单' WHERE 1=1 AND objectcode='outreceipt' AND lang='cn' UPDATE objdes SET OBJECTNAME ='出库单查询' WHERE 1=1 AND objectcode='outreceiptinquiry' AND lang='cn' UPDATE objdes SET OBJECTNAME ='出库单列表' WHERE 1=1 AND objectcode='outreceiptmanager' AND lang='cn' UPDATE obdsys SET  ORDERBY ='0' WHERE 1=1 AND menuid='55' AND objectname='iwm' AND entityname='iwm' AND showcolumn='mrpable' UPDATE obdsys SET  ORDERBY ='0' WHERE 1=1 AND menuid='55' AND objectname='iwm' AND entityname='iwm' AND showcolumn='available' UPDATE obdsys SET  SORTBY ='0' WHERE 1=1 AND menuid='55' AND objectname='iwmmanager' AND entityname='iwm' AND showcolumn='mrpable' UPDATE obdsys SET SORTBY ='0' WHERE 1=1 AND menuid='55' AND objectname='iwmmanager' AND entityname='iwm' AND showcolumn='available' UPDATE ttype SET TTYPE ='B', TTYPEDESC ='销售出库', NEGATIVE ='1', EXT1FLAG ='0', EXT2FLAG ='1', EXT3FLAG ='0', EXT4FLAG ='0', EXT5FLAG ='0',EXT6FLAG='0' WHERE 1=1 AND ttype='B' UPDATE ttype SET TTYPE ='P', TTYPEDESC ='采购入库', NEGATIVE ='0', EXT1FLAG ='1', EXT2FLAG ='0', EXT3FLAG ='0', EXT4FLAG ='0', EXT5FLAG ='0',EXT6FLAG='0' WHERE 1=1 AND ttype='P' UPDATE ttype SET TTYPE ='X', TTYPEDESC ='退货', NEGATIVE ='0', EXT1FLAG ='0', EXT2FLAG ='1', EXT3FLAG ='0', EXT4FLAG ='0', EXT5FLAG ='0',EXT6FLAG='0' WHERE 1=1 AND ttype='X' UPDATE ttype SET TTYPE ='XV', TTYPEDESC ='采购退货', NEGATIVE ='1', EXT1FLAG ='1', EXT2FLAG ='0', EXT3FLAG ='0', EXT4FLAG ='0', EXT5FLAG ='0',EXT6FLAG='0' WHERE 1=1 AND ttype='XV' UPDATE obdsys SET  ORDERBY ='0',SORTBY ='0' WHERE 1=1 AND menuid='513' AND objectname='iclas' AND entityname='iclas' AND showcolumn='imeiflag' UPDATE obdsys SET SORTBY ='0' WHERE 1=1 AND menuid='513' AND objectname='iclasmanager' AND entityname='iclas' AND showcolumn='imeiflag' DELETE FROM objser WHERE 1=1 AND objectcode='ls' UPDATE objser SET  REPORTTITLE ='入库单' WHERE 1=1 AND objectcode='inreceipt' UPDATE objser SET  REPORTTITLE ='出库单' WHERE 1=1 AND objectcode='outreceipt' UPDATE gridtitlesys SET FROMCONDITION ='where negative=1' WHERE 1=1 AND tablename='outreceipt' AND columnname='ttype' AND lang='cn' UPDATE gridtitlesys SET FROMCONDITION ='where ttype<>''T'' and negative=0' WHERE 1=1 AND tablename='inreceipt' AND columnname='ttype' AND lang='cn' update todolist set inactive=1 where todono in (9,91,92) delete from news where serialcolumn<>9 UPDATE obdsys SET  SORTBY ='0' WHERE 1=1 AND menuid='632' AND objectname='onhandwithinspectmanager' AND entityname='onhandwithinspect' AND showcolumn='inqty' UPDATE obdsys SET  SORTBY ='7' WHERE 1=1 AND menuid='632' AND objectname='onhandwithinspectmanager' AND entityname='onhandwithinspect' AND showcolumn='onhand'  update oba set orderby=0 where menuid='8l' and actiontype='49' drop trigger insith";
-			String obdsys="UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='39' AND objectname='outreceipt' AND entityname='outreceiptdetail' AND showcolumn='price' UPDATE obdsys SET SORTBY ='8', REVISEFLAG ='0' WHERE 1=1 AND menuid='39' AND objectname='outreceipt' AND entityname='outreceiptdetail' AND showcolumn='amount' UPDATE obdsys SET SORTBY ='0' WHERE 1=1 AND menuid='634' AND objectname='ithmanager' AND entityname='ith1' AND showcolumn='period' UPDATE obdsys SET  ORDERBY ='0' WHERE 1=1 AND menuid='634' AND objectname='ithinquiry' AND entityname='ithinquiry' AND showcolumn='period' UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='634' AND objectname='ithmanager' AND entityname='ith1' AND showcolumn='price' UPDATE obdsys SET SORTBY ='8' WHERE 1=1 AND menuid='634' AND objectname='ithmanager' AND entityname='ith1' AND showcolumn='amount' UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='3a' AND objectname='inreceipt' AND entityname='inreceiptdetail' AND showcolumn='price' UPDATE obdsys SET  SORTBY ='8', REVISEFLAG ='0' WHERE 1=1 AND menuid='3a' AND objectname='inreceipt' AND entityname='inreceiptdetail' AND showcolumn='amount' UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='3c' AND objectname='outreceipt' AND entityname='outreceiptdetail' AND showcolumn='price' UPDATE obdsys SET SORTBY ='8', REVISEFLAG ='0' WHERE 1=1 AND menuid='3c' AND objectname='outreceipt' AND entityname='outreceiptdetail' AND showcolumn='amount' UPDATE obdsys SET  SORTBY ='7' WHERE 1=1 AND menuid='3d' AND objectname='inreceipt' AND entityname='inreceiptdetail' AND showcolumn='price' UPDATE obdsys SET  SORTBY ='8', REVISEFLAG ='0' WHERE 1=1 AND menuid='3d' AND objectname='inreceipt' AND entityname='inreceiptdetail' AND showcolumn='amount' UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='34' AND objectname='ts' AND entityname='tsdt' AND showcolumn='price' UPDATE obdsys SET SORTBY ='8', REVISEFLAG ='0' WHERE 1=1 AND menuid='34' AND objectname='ts' AND entityname='tsdt' AND showcolumn='amount' UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='3b' AND objectname='ts1' AND entityname='tsdt' AND showcolumn='price' UPDATE obdsys SET SORTBY ='8',  REVISEFLAG ='0' WHERE 1=1 AND menuid='3b' AND objectname='ts1' AND entityname='tsdt' AND showcolumn='amount' update obdsys set orderby='0',sortby='0' where menuid='5a' and showcolumn='supervisor' update obdsys set orderby=0 where menuid='5b7' and showcolumn='hourrate' and entityname='people' and objectname='people' UPDATE gridtitlesys SET FROMCONDITION ='where negative=1' WHERE 1=1 AND tablename='outreceiptinquiry' AND columnname='ttype' AND lang='cn' UPDATE gridtitlesys SET FROMCONDITION ='where ttype<>''T'' and negative=0' WHERE 1=1 AND tablename='inreceiptinquiry' AND columnname='ttype' AND lang='cn'";
-
-			installsql="use "+ DBName + " " +menumodify + " "
-				+paraviews + " "+objser+" " + tablename + " " + obdsys + " " + Context.Parameters["CustomerSql"];
-			PubSqlCmd.CommandText= installsql;
-			PubSqlCmd.ExecuteNonQuery();
-
-			PubSqlCmd.Connection.Close();
-			if (PubConn.State==ConnectionState.Open)
+			try
 			{
-				PubConn.Close();
+				PubSqlCmd.Connection.Open();
+				PubSqlCmd.CommandTimeout=1000000;
+				PubSqlCmd.ExecuteNonQuery();
+				installsql="use master exec sp_grantlogin N'NT AUTHORITY\\NETWORK SERVICE' exec sp_defaultdb N'NT AUTHORITY\\NETWORK SERVICE', N'master' use "+DBName+" exec sp_grantdbaccess N'NT AUTHORITY\\NETWORK SERVICE' exec sp_addrolemember N'db_owner', N'NT AUTHORITY\\NETWORK SERVICE' ";
+				PubSqlCmd.CommandText=installsql;
+				PubSqlCmd.ExecuteNonQuery();
+				String menumodify="update menumaster set menustat=0 where menuid in ('8b','5bi','5bf','62c','636','6{','66','6z2','78','79','312','313','314','322','325','326','327','77','5bh','38','62b','37','321','323','60','62e','633','76','515','11','12','13','14','15','18','51:','31','32','35','20','5c','5b2','5ba','5b6','5b4','5b1','5bb','5be','61','62','631','517','8j','8f','64','637','635','75','74','5d','5b','54','1','50','58') delete  from todolist where todomenuid in ('482','42','481','412','12','152','151','112')";
+				String paraviews="update obe set gfilter='parano not in (''01'',''02'',''05'',''06'',''08'',''10'',''35'',''40'',''43'',''45'',''42'',''21'',''24'',''34'',''36'',''13'',''14'',''03'',''04'',''07'',''09'',''12'',''23'',''29'',''32'',''33'',''28'')' where menuid='81' and objectname='paraviewmanager'";
+				String objser="update obe set gfilter='objectcode not in (''soreceipt'',''laborticket'',''so'',''so1'',''soin'',''flow'',''po'',''poreceipt'',''rp'',''acp'',''cacr'',''co'',''inv'',''rcp'',''ro'',''rtp'',''stockreceipt'')',gorder='',listlines='' where menuid='8d' and objectname='objsermanager'";
+				String tablename="update menumaster set menudesc='出库单' where menuid='39' update menumaster set menudesc='入库单' where menuid='3a' update menumaster set menudesc='出库单维护' where menuid='3c' update menumaster set menudesc='入库单维护' where menuid='3d' UPDATE objdes SET  OBJECTNAME ='入库单' WHERE 1=1 AND objectcode='inreceipt' AND lang='cn' UPDATE objdes SET  OBJECTNAME ='入库单查询' WHERE 1=1 AND objectcode='inreceiptinquiry' AND lang='cn' UPDATE objdes SET OBJECTNAME ='入库单列表' WHERE 1=1 AND objectcode='inreceiptmanager' AND lang='cn' UPDATE objdes SET OBJECTNAME ='出库单' WHERE 1=1 AND objectcode='outreceipt' AND lang='cn' UPDATE objdes SET OBJECTNAME ='出库单查询' WHERE 1=1 AND objectcode='outreceiptinquiry' AND lang='cn' UPDATE objdes SET OBJECTNAME ='出库单列表' WHERE 1=1 AND objectcode='outreceiptmanager' AND lang='cn' UPDATE obdsys SET  ORDERBY ='0' WHERE 1=1 AND menuid='55' AND objectname='iwm' AND entityname='iwm' AND showcolumn='mrpable' UPDATE obdsys SET  ORDERBY ='0' WHERE 1=1 AND menuid='55' AND objectname='iwm' AND entityname='iwm' AND showcolumn='available' UPDATE obdsys SET  SORTBY ='0' WHERE 1=1 AND menuid='55' AND objectname='iwmmanager' AND entityname='iwm' AND showcolumn='mrpable' UPDATE obdsys SET SORTBY ='0' WHERE 1=1 AND menuid='55' AND objectname='iwmmanager' AND entityname='iwm' AND showcolumn='available' UPDATE ttype SET TTYPE ='B', TTYPEDESC ='销售出库', NEGATIVE ='1', EXT1FLAG ='0', EXT2FLAG ='1', EXT3FLAG ='0', EXT4FLAG ='0', EXT5FLAG ='0',EXT6FLAG='0' WHERE 1=1 AND ttype='B' UPDATE ttype SET TTYPE ='P', TTYPEDESC ='采购入库', NEGATIVE ='0', EXT1FLAG ='1', EXT2FLAG ='0', EXT3FLAG ='0', EXT4FLAG ='0', EXT5FLAG ='0',EXT6FLAG='0' WHERE 1=1 AND ttype='P' UPDATE ttype SET TTYPE ='X', TTYPEDESC ='退货', NEGATIVE ='0', EXT1FLAG ='0', EXT2FLAG ='1', EXT3FLAG ='0', EXT4FLAG ='0', EXT5FLAG ='0',EXT6FLAG='0' WHERE 1=1 AND ttype='X' UPDATE ttype SET TTYPE ='XV', TTYPEDESC ='采购退货', NEGATIVE ='1', EXT1FLAG ='1', EXT2FLAG ='0', EXT3FLAG ='0', EXT4FLAG ='0', EXT5FLAG ='0',EXT6FLAG='0' WHERE 1=1 AND ttype='XV' UPDATE obdsys SET  ORDERBY ='0',SORTBY ='0' WHERE 1=1 AND menuid='513' AND objectname='iclas' AND entityname='iclas' AND showcolumn='imeiflag' UPDATE obdsys SET SORTBY ='0' WHERE 1=1 AND menuid='513' AND objectname='iclasmanager' AND entityname='iclas' AND showcolumn='imeiflag' DELETE FROM objser WHERE 1=1 AND objectcode='ls' UPDATE objser SET  REPORTTITLE ='入库单' WHERE 1=1 AND objectcode='inreceipt' UPDATE objser SET  REPORTTITLE ='出库单' WHERE 1=1 AND objectcode='outreceipt' UPDATE gridtitlesys SET FROMCONDITION ='where negative=1' WHERE 1=1 AND tablename='outreceipt' AND columnname='ttype' AND lang='cn' UPDATE gridtitlesys SET FROMCONDITION ='where ttype<>''T'' and negative=0' WHERE 1=1 AND tablename='inreceipt' AND columnname='ttype' AND lang='cn' update todolist set inactive=1 where todono in (9,91,92) delete from news where serialcolumn<>9 UPDATE obdsys SET  SORTBY ='0' WHERE 1=1 AND menuid='632' AND objectname='onhandwithinspectmanager' AND entityname='onhandwithinspect' AND showcolumn='inqty' UPDATE obdsys SET  SORTBY ='7' WHERE 1=1 AND menuid='632' AND objectname='onhandwithinspectmanager' AND entityname='onhandwithinspect' AND showcolumn='onhand'  update oba set orderby=0 where menuid='8l' and actiontype='49' drop trigger insith";
+				String obdsys="UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='39' AND objectname='outreceipt' AND entityname='outreceiptdetail' AND showcolumn='price' UPDATE obdsys SET SORTBY ='8', REVISEFLAG ='0' WHERE 1=1 AND menuid='39' AND objectname='outreceipt' AND entityname='outreceiptdetail' AND showcolumn='amount' UPDATE obdsys SET SORTBY ='0' WHERE 1=1 AND menuid='634' AND objectname='ithmanager' AND entityname='ith1' AND showcolumn='period' UPDATE obdsys SET  ORDERBY ='0' WHERE 1=1 AND menuid='634' AND objectname='ithinquiry' AND entityname='ithinquiry' AND showcolumn='period' UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='634' AND objectname='ithmanager' AND entityname='ith1' AND showcolumn='price' UPDATE obdsys SET SORTBY ='8' WHERE 1=1 AND menuid='634' AND objectname='ithmanager' AND entityname='ith1' AND showcolumn='amount' UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='3a' AND objectname='inreceipt' AND entityname='inreceiptdetail' AND showcolumn='price' UPDATE obdsys SET  SORTBY ='8', REVISEFLAG ='0' WHERE 1=1 AND menuid='3a' AND objectname='inreceipt' AND entityname='inreceiptdetail' AND showcolumn='amount' UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='3c' AND objectname='outreceipt' AND entityname='outreceiptdetail' AND showcolumn='price' UPDATE obdsys SET SORTBY ='8', REVISEFLAG ='0' WHERE 1=1 AND menuid='3c' AND objectname='outreceipt' AND entityname='outreceiptdetail' AND showcolumn='amount' UPDATE obdsys SET  SORTBY ='7' WHERE 1=1 AND menuid='3d' AND objectname='inreceipt' AND entityname='inreceiptdetail' AND showcolumn='price' UPDATE obdsys SET  SORTBY ='8', REVISEFLAG ='0' WHERE 1=1 AND menuid='3d' AND objectname='inreceipt' AND entityname='inreceiptdetail' AND showcolumn='amount' UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='34' AND objectname='ts' AND entityname='tsdt' AND showcolumn='price' UPDATE obdsys SET SORTBY ='8', REVISEFLAG ='0' WHERE 1=1 AND menuid='34' AND objectname='ts' AND entityname='tsdt' AND showcolumn='amount' UPDATE obdsys SET SORTBY ='7' WHERE 1=1 AND menuid='3b' AND objectname='ts1' AND entityname='tsdt' AND showcolumn='price' UPDATE obdsys SET SORTBY ='8',  REVISEFLAG ='0' WHERE 1=1 AND menuid='3b' AND objectname='ts1' AND entityname='tsdt' AND showcolumn='amount' update obdsys set orderby='0',sortby='0' where menuid='5a' and showcolumn='supervisor' update obdsys set orderby=0 where menuid='5b7' and showcolumn='hourrate' and entityname='people' and objectname='people' UPDATE gridtitlesys SET FROMCONDITION ='where negative=1' WHERE 1=1 AND tablename='outreceiptinquiry' AND columnname='ttype' AND lang='cn' UPDATE gridtitlesys SET FROMCONDITION ='where ttype<>''T'' and negative=0' WHERE 1=1 AND tablename='inreceiptinquiry' AND columnname='ttype' AND lang='cn'";
+
+				installsql="use "+ DBName + " " +menumodify + " "
+					+paraviews + " "+objser+" " + tablename + " " + obdsys + " " + Context.Parameters["CustomerSql"];
+				PubSqlCmd.CommandText= installsql;
+				PubSqlCmd.ExecuteNonQuery();
+
+				PubSqlCmd.Connection.Close();
+				if (PubConn.State==ConnectionState.Open)
+				{
+					PubConn.Close();
+					PubConn.Dispose();
+				}
+
+			}
+			finally
+			{
 				PubConn.Dispose();
 			}
-
 		}
 		private void UnInstallDateBase()
 		{
@@ -308,14 +317,21 @@ namespace dornefen
 			string tempV = "DROP DATABASE " + DBName;
 			SqlCommand PubSqlCmd=new SqlCommand(tempV,PubConn);
 			PubConn.ConnectionString=ConnectionString;
-			PubSqlCmd.Connection.Open();
-			PubSqlCmd.CommandTimeout=1000000;
-			PubSqlCmd.ExecuteNonQuery();
-
-			PubSqlCmd.Connection.Close();
-			if (PubConn.State==ConnectionState.Open)
+			try
 			{
-				PubConn.Close();
+				PubSqlCmd.Connection.Open();
+				PubSqlCmd.CommandTimeout=1000000;
+				PubSqlCmd.ExecuteNonQuery();
+
+				PubSqlCmd.Connection.Close();
+				if (PubConn.State==ConnectionState.Open)
+				{
+					PubConn.Close();
+					PubConn.Dispose();
+				}
+			}
+			finally
+			{
 				PubConn.Dispose();
 			}
 		}

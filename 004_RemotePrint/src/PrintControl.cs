@@ -124,6 +124,7 @@ namespace RemotePrint
             }
             catch(Exception ex)
             {
+                this.Cursor=Cursors.Default;
                 label1.Text="报表数据加载错误："+ex.Message;
             }
         }
@@ -193,11 +194,13 @@ namespace RemotePrint
                 Font ft=new Font("宋体",10*FontScale);
                 SolidBrush brush=new SolidBrush(Color.Black);
                 g.DrawString(reporttime,ft,brush,ev.MarginBounds.Right-200,ev.MarginBounds.Top);
+                ft.Dispose();brush.Dispose();
                 //打印需已批准
 
                 ft=new Font("宋体",12*FontScale);
                 brush=new SolidBrush(Color.Black);
                 g.DrawString(rootline,ft,brush,ev.MarginBounds.Width/2+ev.MarginBounds.Left-60,ev.PageBounds.Height-100);
+                ft.Dispose();brush.Dispose();
 
 
                 if(pageflag=="1")
@@ -206,6 +209,7 @@ namespace RemotePrint
                     ft=new Font("黑体",12*FontScale);
                     brush=new SolidBrush(Color.Black);
                     g.DrawString("第 "+Pages.ToString()+" 页/共 "+maxpages.ToString()+" 页",ft,brush,ev.MarginBounds.Width/2+ev.MarginBounds.Left-60,ev.PageBounds.Height-60);
+                    ft.Dispose();brush.Dispose();
                 }
                 if(notesshowtype=="1")
                 {
@@ -220,6 +224,7 @@ namespace RemotePrint
                         ft=new Font("宋体",10*FontScale,fs);
                         brush=new SolidBrush(Color.Black);
                         g.DrawString(node.InnerText,ft,brush,left_pm,i);
+                        ft.Dispose();brush.Dispose();
                     }
                 }
 
@@ -316,6 +321,7 @@ namespace RemotePrint
             }
             catch(Exception error)
             {
+                this.Cursor=Cursors.Default;
                 label1.Text=error.Message;
             }
             printDocument1.PrintController=controller;
@@ -579,6 +585,7 @@ namespace RemotePrint
                     DrawTR(left,top,tr,pen,g);
                     top=top+footheight;
                 }
+                pen.Dispose();
                 // 递增打印表格编号
                 pc++;
             }
@@ -596,6 +603,7 @@ namespace RemotePrint
                 width=width+int.Parse(td.Attributes["width"].InnerText);
             }
             g.DrawLine(pen,x,y,x+width,y);
+            pen.Dispose();
         }
 
         private void DrawTR(int x,int y,XmlNode tr,Pen pen,Graphics g)
@@ -620,6 +628,7 @@ namespace RemotePrint
             // 画背景
             Brush brush=new SolidBrush(Color.FromName(td.Attributes["bgcolor"].InnerText));
             g.FillRectangle(brush,x,y,width,height);
+            brush.Dispose();
 
             FontStyle fontstyle=FontStyle.Regular;
             // The b, i, u, align, fontname, fontsize and color attributes must all be present. A
@@ -651,6 +660,7 @@ namespace RemotePrint
             sf.LineAlignment=StringAlignment.Center;
             RectangleF rect=new RectangleF((float)x,(float)y,(float)width,(float)height);
             g.DrawString(td.InnerText,drawfont,brush,rect,sf);
+            drawfont.Dispose();brush.Dispose();sf.Dispose();
         }
 
 

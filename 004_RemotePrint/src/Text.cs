@@ -77,8 +77,11 @@ namespace RemotePrint
             {
                 g.DrawString(text.InnerText, font, brush, x, y, stringformat);
             }
+            font.Dispose();
+            brush.Dispose();
+            stringformat.Dispose();
 
-            return false;
+            return true;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace RemotePrint
 {
 	/// <summary>
 	/// Writes either a DataTable or an XML report layout into a new Excel workbook, saves it, then
-	/// ends Excel processes started during the export.
+	/// ends Excel processes that started along with its own Excel instance, whether it succeeds or fails.
 	/// </summary>
 	public class XmltoExcel
 	{
@@ -49,128 +49,132 @@ namespace RemotePrint
 			this.beforeTime = DateTime.Now;
 
 			Excel.Application xlApp = new Excel.ApplicationClass(); //创建Excel实例
+			// Closes the time window once this export's Excel instance has started: an Excel started
+			// later, while the export runs, is not this export's.
+			this.afterTime =DateTime.Now;
 			Excel.Workbooks xlBooks = xlApp.Workbooks ;  //创建工作簿(WorkBook)集合
 			Excel._Workbook xlBook = xlBooks.Add(true) ;//创建新的WorkBook
 			Excel._Worksheet xlSheet = (Excel._Worksheet)xlBook.ActiveSheet ;//创建新的Sheet
-			// Despite the name this is the row counter: headers go on row 4, data rows start at 5.
-			int colIndex1 = 4; //Excel表格中的行，从第4行开始
-			// Column counter starts at 1 and is incremented before use, so the first column lands
-			// in column 2 and column 1 stays empty.
-			int colIndex2 = 1; //Excel表格中的列
+			try
+			{
+				// Despite the name this is the row counter: headers go on row 4, data rows start at 5.
+				int colIndex1 = 4; //Excel表格中的行，从第4行开始
+				// Column counter starts at 1 and is incremented before use, so the first column lands
+				// in column 2 and column 1 stays empty.
+				int colIndex2 = 1; //Excel表格中的列
 			
-			//列头
-			foreach(DataColumn col in dt.Columns)
-			{
-				colIndex2++;
-				//.cells[row, col]
-
-				//特别解释：excel中的“A,B,C,D”等列头标签，在这里是由1,2,3,4，等数字来完成的
-				xlApp.Cells[colIndex1,colIndex2] = col.ColumnName; //加入列头
-				//加粗
-				xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).Font.Bold =true;
-				//水平居中
-				xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
-				//选择范围
-				xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).Select();
-				//背景色
-				xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).Interior.ColorIndex = this.titleColorindex;
-			}
-
-			//数据
-			foreach(DataRow row in dt.Rows)
-			{
-				// Each data row goes one row below the previous one; after the loop colIndex1 is
-				// the last data row (4 if the table is empty).
-				colIndex1++;
-
-				// Reset so each row again starts writing at column 2.
-				colIndex2 = 1;
+				//列头
 				foreach(DataColumn col in dt.Columns)
 				{
 					colIndex2++;
-					// Dates are written as "yyyy-MM-dd" text; a DBNull value leaves the cell empty.
-					if(col.DataType == System.Type.GetType("System.DateTime"))  //当这一列是DateTime类型时，设置单元格为"yyyy-MM-dd"格式
+					//.cells[row, col]
+
+					//特别解释：excel中的“A,B,C,D”等列头标签，在这里是由1,2,3,4，等数字来完成的
+					xlApp.Cells[colIndex1,colIndex2] = col.ColumnName; //加入列头
+					//加粗
+					xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).Font.Bold =true;
+					//水平居中
+					xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
+					//选择范围
+					xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).Select();
+					//背景色
+					xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).Interior.ColorIndex = this.titleColorindex;
+				}
+
+				//数据
+				foreach(DataRow row in dt.Rows)
+				{
+					// Each data row goes one row below the previous one; after the loop colIndex1 is
+					// the last data row (4 if the table is empty).
+					colIndex1++;
+
+					// Reset so each row again starts writing at column 2.
+					colIndex2 = 1;
+					foreach(DataColumn col in dt.Columns)
 					{
-						if(!(row[col.ColumnName] is DBNull))
-						xlApp.Cells[colIndex1,colIndex2] = Convert.ToDateTime(row[col.ColumnName].ToString()).ToString("yyyy-MM-dd");
-						xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
-					}
-					else if(col.DataType == System.Type.GetType("System.String"))   //当这一列是String类型时，加入"'"
-					{
-						// The leading apostrophe makes Excel keep the value as text, so strings
-						// such as "007" keep their leading zeros.
-						xlApp.Cells[colIndex1,colIndex2] = "'" + row[col.ColumnName].ToString();
-						xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
-					}
-					else
-					{
-						xlApp.Cells[colIndex1,colIndex2] = row[col.ColumnName].ToString();		
+						colIndex2++;
+						// Dates are written as "yyyy-MM-dd" text; a DBNull value leaves the cell empty.
+						if(col.DataType == System.Type.GetType("System.DateTime"))  //当这一列是DateTime类型时，设置单元格为"yyyy-MM-dd"格式
+						{
+							if(!(row[col.ColumnName] is DBNull))
+							xlApp.Cells[colIndex1,colIndex2] = Convert.ToDateTime(row[col.ColumnName].ToString()).ToString("yyyy-MM-dd");
+							xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
+						}
+						else if(col.DataType == System.Type.GetType("System.String"))   //当这一列是String类型时，加入"'"
+						{
+							// The leading apostrophe makes Excel keep the value as text, so strings
+							// such as "007" keep their leading zeros.
+							xlApp.Cells[colIndex1,colIndex2] = "'" + row[col.ColumnName].ToString();
+							xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
+						}
+						else
+						{
+							xlApp.Cells[colIndex1,colIndex2] = row[col.ColumnName].ToString();		
+						}
 					}
 				}
-			}
 			
-			//添加合计行
-			int rowCount = colIndex1 + 1;
+				//添加合计行
+				int rowCount = colIndex1 + 1;
 
-			// The totals row only gets the label; no sums are written. With 3 data rows it is row
-			// 8 (4 header + 3 data + 1).
-			xlApp.Cells[rowCount,2] = "合计";
-			xlSheet.get_Range(xlApp.Cells[rowCount,2],xlApp.Cells[rowCount,2]).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter ;
-			int CurColumn = 2;
-			xlSheet.get_Range(xlApp.Cells[rowCount,CurColumn],xlApp.Cells[rowCount,colIndex2]).Select();
+				// The totals row only gets the label; no sums are written. With 3 data rows it is row
+				// 8 (4 header + 3 data + 1).
+				xlApp.Cells[rowCount,2] = "合计";
+				xlSheet.get_Range(xlApp.Cells[rowCount,2],xlApp.Cells[rowCount,2]).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter ;
+				int CurColumn = 2;
+				xlSheet.get_Range(xlApp.Cells[rowCount,CurColumn],xlApp.Cells[rowCount,colIndex2]).Select();
 
-			// Title goes on row 2 and is centred across columns 2..colIndex2 without merging the
-			// cells.
-			xlApp.Cells[2,2] = strTitle;
-			xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,2]).Font.Bold = true;
-			xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,2]).Font.Size = 22;
-			xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,colIndex2]).Select();
-			xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,colIndex2]).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenterAcrossSelection;
+				// Title goes on row 2 and is centred across columns 2..colIndex2 without merging the
+				// cells.
+				xlApp.Cells[2,2] = strTitle;
+				xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,2]).Font.Bold = true;
+				xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,2]).Font.Size = 22;
+				xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,colIndex2]).Select();
+				xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,colIndex2]).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenterAcrossSelection;
 
-			// Thin borders on the whole block from the header row to the totals row, then a thick
-			// outline on the four outer edges.
-			xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[rowCount,colIndex2]).Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
-			xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[rowCount,2]).Borders[Excel.XlBordersIndex.xlEdgeLeft].Weight = Excel.XlBorderWeight.xlThick;
-			xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[4,colIndex2]).Borders[Excel.XlBordersIndex.xlEdgeTop].Weight = Excel.XlBorderWeight.xlThick;
-			xlSheet.get_Range(xlApp.Cells[4,colIndex2],xlApp.Cells[rowCount,colIndex2]).Borders[Excel.XlBordersIndex.xlEdgeRight].Weight = Excel.XlBorderWeight.xlThick;
-			xlSheet.get_Range(xlApp.Cells[rowCount,2],xlApp.Cells[rowCount,colIndex2]).Borders[Excel.XlBordersIndex.xlEdgeBottom].Weight = Excel.XlBorderWeight.xlThick;
+				// Thin borders on the whole block from the header row to the totals row, then a thick
+				// outline on the four outer edges.
+				xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[rowCount,colIndex2]).Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
+				xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[rowCount,2]).Borders[Excel.XlBordersIndex.xlEdgeLeft].Weight = Excel.XlBorderWeight.xlThick;
+				xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[4,colIndex2]).Borders[Excel.XlBordersIndex.xlEdgeTop].Weight = Excel.XlBorderWeight.xlThick;
+				xlSheet.get_Range(xlApp.Cells[4,colIndex2],xlApp.Cells[rowCount,colIndex2]).Borders[Excel.XlBordersIndex.xlEdgeRight].Weight = Excel.XlBorderWeight.xlThick;
+				xlSheet.get_Range(xlApp.Cells[rowCount,2],xlApp.Cells[rowCount,colIndex2]).Borders[Excel.XlBordersIndex.xlEdgeBottom].Weight = Excel.XlBorderWeight.xlThick;
 
-			// Closes the time window before saving, so the Excel instance created above falls
-			// inside it.
-			this.afterTime =DateTime.Now;
-
-			xlApp.Visible = false;
-			// With alerts off, SaveAs overwrites an existing file without asking.
-			xlApp.DisplayAlerts = false;
-			xlApp.ActiveWorkbook.SaveAs(filename,XlFileFormat.xlExcel9795,null,null,false,false,XlSaveAsAccessMode.xlNoChange,null,null,null,null); //保存工作薄
-
-			//释放ole对象
-			xlBook.Close(null,null,null); //关闭工作簿
-			xlApp.Workbooks.Close();  //关闭工作簿集合
-			xlApp.Quit();			//退出Excel实例
+				xlApp.Visible = false;
+				// With alerts off, SaveAs overwrites an existing file without asking.
+				xlApp.DisplayAlerts = false;
+				xlApp.ActiveWorkbook.SaveAs(filename,XlFileFormat.xlExcel9795,null,null,false,false,XlSaveAsAccessMode.xlNoChange,null,null,null,null); //保存工作薄
+			}
+			finally
+			{
+				//释放ole对象
+				xlBook.Close(null,null,null); //关闭工作簿
+				xlApp.Workbooks.Close();  //关闭工作簿集合
+				xlApp.Quit();			//退出Excel实例
 			
-			if(xlSheet != null)
-			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(xlSheet);
-				xlSheet = null;
-			}
+				if(xlSheet != null)
+				{
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(xlSheet);
+					xlSheet = null;
+				}
 
-			if(xlBook != null)
-			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(xlBook);
-				xlBook = null;
-			}
+				if(xlBook != null)
+				{
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(xlBook);
+					xlBook = null;
+				}
 
-			if(xlApp != null)
-			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(xlApp);
-				xlApp = null;
-			}
-			// Collects remaining runtime wrappers so Excel can exit; KillExcelProcess then ends
-			// any that still remain.
-			System.GC.Collect();
+				if(xlApp != null)
+				{
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(xlApp);
+					xlApp = null;
+				}
+				// Collects remaining runtime wrappers so Excel can exit; KillExcelProcess then ends
+				// any that still remain.
+				System.GC.Collect();
 
-			KillExcelProcess();  //结束残余进程
+				KillExcelProcess();  //结束残余进程
+			}
 			return filename;
 		}
 
@@ -180,68 +184,73 @@ namespace RemotePrint
 			//记录当前时间
 			this.beforeTime = DateTime.Now;
 
-			// Wait cursor stays on until the export ends; an exception leaves it set.
+			// Wait cursor stays on until the export ends, also when it fails.
 			Cursor.Current = Cursors.WaitCursor;
 
 			Excel.Application xlApp = new Excel.ApplicationClass(); //Excel程序
+			// The window closes once this export's Excel has started.
+			this.afterTime =DateTime.Now;
 			Excel.Workbooks xlBooks = xlApp.Workbooks ;
 			Excel._Workbook xlBook = xlBooks.Add(true) ;
 			Excel._Worksheet xlSheet = (Excel._Worksheet)xlBook.ActiveSheet ;
-
-
-			// Sets a uniform 100x100 grid of small cells so pixel positions from the XML map onto
-			// rows of 24 and columns of 18 units.
-			xlSheet.get_Range(xlApp.Cells[1,1],xlApp.Cells[100,100]).RowHeight  = 18 ;
-			xlSheet.get_Range(xlApp.Cells[1,1],xlApp.Cells[100,100]).ColumnWidth =  2.095 ;
-
-			// Only "text" and "table" children of root/reporttable are drawn; other node names are
-			// ignored, and a missing root or reporttable throws.
-			foreach(XmlNode node in doc["root"]["reporttable"].ChildNodes)
+			try
 			{
-				switch(node.Name)
+
+
+				// Sets a uniform 100x100 grid of small cells so pixel positions from the XML map onto
+				// rows of 24 and columns of 18 units.
+				xlSheet.get_Range(xlApp.Cells[1,1],xlApp.Cells[100,100]).RowHeight  = 18 ;
+				xlSheet.get_Range(xlApp.Cells[1,1],xlApp.Cells[100,100]).ColumnWidth =  2.095 ;
+
+				// Only "text" and "table" children of root/reporttable are drawn; other node names are
+				// ignored, and a missing root or reporttable throws.
+				foreach(XmlNode node in doc["root"]["reporttable"].ChildNodes)
 				{
-					case "text" :
-						this.DrawText(node, xlSheet);
-						break;
-					case "table" :
-						this.DrawTable(doc, node, xlSheet);
-						break;
+					switch(node.Name)
+					{
+						case "text" :
+							this.DrawText(node, xlSheet);
+							break;
+						case "table" :
+							this.DrawTable(doc, node, xlSheet);
+							break;
+					}
 				}
+
+				xlApp.Visible = false;
+				xlApp.DisplayAlerts = false;
+				xlApp.ActiveWorkbook.SaveAs(filename,XlFileFormat.xlExcel9795,null,null,false,false,
+					XlSaveAsAccessMode.xlNoChange,null,null,null,null); //保存工作薄
 			}
-
-			this.afterTime =DateTime.Now;
-
-			xlApp.Visible = false;
-			xlApp.DisplayAlerts = false;
-			xlApp.ActiveWorkbook.SaveAs(filename,XlFileFormat.xlExcel9795,null,null,false,false,
-				XlSaveAsAccessMode.xlNoChange,null,null,null,null); //保存工作薄
-
-			xlBook.Close(null,null,null); //关闭工作簿
-			xlApp.Workbooks.Close();  //关闭工作簿集合
-			xlApp.Quit();
-
-			if(xlSheet != null)
+			finally
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(xlSheet);
-				xlSheet = null;
+				xlBook.Close(null,null,null); //关闭工作簿
+				xlApp.Workbooks.Close();  //关闭工作簿集合
+				xlApp.Quit();
+
+				if(xlSheet != null)
+				{
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(xlSheet);
+					xlSheet = null;
+				}
+
+				if(xlBook != null)
+				{
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(xlBook);
+					xlBook = null;
+				}
+
+				if(xlApp != null)
+				{
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(xlApp);
+					xlApp = null;
+				}
+				System.GC.Collect();
+
+				this.KillExcelProcess();
+
+				Cursor.Current = Cursors.Default;
 			}
-
-			if(xlBook != null)
-			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(xlBook);
-				xlBook = null;
-			}
-
-			if(xlApp != null)
-			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(xlApp);
-				xlApp = null;
-			}
-			System.GC.Collect();
-
-			this.KillExcelProcess();
-
-			Cursor.Current = Cursors.Default;
 
 			return filename;
 		}
@@ -348,9 +357,9 @@ namespace RemotePrint
 				int nX2 = this.GetColIndex(Int32.Parse(node.Attributes["x"].InnerText)+w);
 				int nY2 = this.GetRowIndex(Int32.Parse(node.Attributes["y"].InnerText)+h);
                 
-				// A span of one column or less leaves only the written value, with no font or
+				// A span of less than one column leaves only the written value, with no font or
 				// alignment applied.
-				if((nX2-nX)<=1)
+				if((nX2-nX)<1)
 				{
 				}
 				else if((nY2-nY)>1)
@@ -649,8 +658,8 @@ namespace RemotePrint
 			{
 				startTime = myProcess.StartTime ;
 				
-				// Only processes started strictly within the export window are ended, but any
-				// Excel process another program starts in that window is ended too.
+				// Only processes started strictly within the window are ended: while this export's
+				// Excel was starting.
 				if( startTime>this.beforeTime && startTime<this.afterTime)
 				{
 					myProcess.Kill();
