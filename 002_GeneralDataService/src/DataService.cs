@@ -1323,23 +1323,6 @@ namespace GeneralDataService {
             }
             return ret;
         }
-        private string Obj2Str(object obj)
-        {
-            string ret;
-            switch(obj.GetType().ToString())
-            {
-                case "System.String":
-                    ret="'"+escapevalue(obj.ToString())+"'";
-                    break;
-                case "System.Double":
-                    ret="'"+obj.ToString()+"'";
-                    break;
-                default:
-                    ret="'"+obj.ToString()+"'";
-                    break;
-            }
-            return ret;
-        }
         private int CheckTop(string sql)
         {
             int i=System.Convert.ToInt16(sql.ToLower().IndexOf(" top ".ToString()));
