@@ -14,13 +14,13 @@ dotnet build Backend.slnx -nologo -v:q >/dev/null || exit 1
 cmd=$1; shift
 case "$cmd" in
   print) case "$1" in http://*|https://*) report=$1 ;; *) report=$(realpath "$1") ;; esac
-    exec mono 004_RemotePrint/example/bin/Debug/net48/RemotePrintExample.exe "$report" ;;
-  export|export-table) exec mono 004_RemotePrint/example/bin/Debug/net48/RemotePrintExample.exe "$cmd" "$@" ;;
+    exec mono RemotePrint/example/bin/Debug/net48/RemotePrintExample.exe "$report" ;;
+  export|export-table) exec mono RemotePrint/example/bin/Debug/net48/RemotePrintExample.exe "$cmd" "$@" ;;
   site) exec tools/site.sh run ;;
   stop) exec tools/site.sh stop ;;
   sqlcmd) export SQLSERVER_DATA=${SQLSERVER_DATA:-$PWD/.data}; exec mono stubs/SqlServer/sqlcmd/bin/Debug/net48/sqlcmd.exe "$@" ;;
   install) curl -sf http://localhost:7756/ApplicationDetails.aspx >/dev/null || tools/site.sh start || exit 1
-    export SQLSERVER_DATA=${SQLSERVER_DATA:-$PWD/.data}; exec mono 003_dornefen/example/bin/Debug/net48/SetupHost.exe install "$@" ;;
-  uninstall) exec mono 003_dornefen/example/bin/Debug/net48/SetupHost.exe uninstall "$@" ;;
+    export SQLSERVER_DATA=${SQLSERVER_DATA:-$PWD/.data}; exec mono dornefen/example/bin/Debug/net48/SetupHost.exe install "$@" ;;
+  uninstall) exec mono dornefen/example/bin/Debug/net48/SetupHost.exe uninstall "$@" ;;
   *) sed -n '2,10p' "$0"; exit 2 ;;
 esac

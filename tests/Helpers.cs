@@ -26,7 +26,7 @@ static class H
 	{
 		string folder = Path.Combine(Path.GetTempPath(), "backend-tests", Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("SQLSERVER_DATA", folder);
-		string script = File.ReadAllText(Path.Combine(Root, "002_GeneralDataService/database/magicwhs.sql"));
+		string script = File.ReadAllText(Path.Combine(Root, "GeneralDataService/database/magicwhs.sql"));
 		foreach (string batch in System.Text.RegularExpressions.Regex.Split(script, @"^\s*GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline))
 			if (batch.Trim().Length > 0) new GeneralDataService.DataService().ExecuteNonQuery(batch, 30);
 	}

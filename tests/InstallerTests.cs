@@ -29,7 +29,7 @@ public class InstallerTests : IDisposable
 	{
 		Directory.CreateDirectory(App);
 		ProcessStartInfo start = new ProcessStartInfo(user == null ? "mono" : "runuser",
-			(user == null ? "" : "-u " + user + " -- env HOME=" + root + " MONO_REGISTRY_PATH=" + root + "/registry mono ") + "\"" + Path.Combine(H.Root, "003_dornefen/example/bin/Debug/net48/SetupHost.exe") + "\" "
+			(user == null ? "" : "-u " + user + " -- env HOME=" + root + " MONO_REGISTRY_PATH=" + root + "/registry mono ") + "\"" + Path.Combine(H.Root, "dornefen/example/bin/Debug/net48/SetupHost.exe") + "\" "
 			+ string.Join(" ", args.Select(a => "\"" + a + "\"")))
 		{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 		start.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -108,7 +108,7 @@ public class InstallerTests : IDisposable
 	public void I1_WithoutCustomerParametersLoginPageStaysAsItIs()
 	{
 		Assert.Equal(0, Install("仓库" + Guid.NewGuid().ToString("N").Substring(0, 6)));
-		Assert.Equal(File.ReadAllText(Path.Combine(H.Root, "003_dornefen/example/login.aspx")), Login());
+		Assert.Equal(File.ReadAllText(Path.Combine(H.Root, "dornefen/example/login.aspx")), Login());
 	}
 
 	[Fact]

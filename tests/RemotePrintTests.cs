@@ -14,7 +14,7 @@ using Xunit;
 public class RemotePrintTests : IDisposable
 {
 	readonly Form form = new Form();
-	static string Example(string name) { return Path.Combine(H.Root, "004_RemotePrint/example", name); }
+	static string Example(string name) { return Path.Combine(H.Root, "RemotePrint/example", name); }
 
 	// The control as the example host places it: on a shown form, its Tag the report's path.
 	PrintControl Load(string report)

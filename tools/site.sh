@@ -1,13 +1,13 @@
 #!/usr/bin/env bash
 # The site on 127.0.0.1:${SITE_PORT:-8080}: nginx in front of fastcgi-mono-server4 (port
-# SITE_PORT+1000), serving SITE_DIR (default 002_GeneralDataService/site, given bin/ from the build,
+# SITE_PORT+1000), serving SITE_DIR (default GeneralDataService/site, given bin/ from the build,
 # ExdButton's example page and the host framework's Xml.aspx), and the web server's admin page
 # stand-in on localhost:7756 (SITE_ADMIN=0 leaves it out). The database files live in
 # SQLSERVER_DATA (default: .data/ in the checkout); a missing database of web.config's catalog is
 # created from the schema script.
 #   tools/site.sh start | stop | run (run stays in front until Ctrl-C)
 top=$(cd "$(dirname "$0")/.." && pwd)
-site=${SITE_DIR:-$top/002_GeneralDataService/site}
+site=${SITE_DIR:-$top/GeneralDataService/site}
 export SQLSERVER_DATA=${SQLSERVER_DATA:-$top/.data} MONO_IOMAP=all SITE_PORT=${SITE_PORT:-8080}
 fcgi=$((SITE_PORT+1000))
 run=/tmp/backend-site-$SITE_PORT
@@ -20,10 +20,10 @@ start() {
   stop
   mkdir -p $run "$SQLSERVER_DATA" "$site/bin"
   catalog=$(grep -o 'Initial Catalog=[^;]*' "$site/web.config" | cut -d= -f2)
-  [ -f "$SQLSERVER_DATA/$catalog.db" ] || mono "$top/stubs/SqlServer/sqlcmd/bin/Debug/net48/sqlcmd.exe" -d "$catalog" -i "$top/002_GeneralDataService/database/magicwhs.sql" >/dev/null || return 1
+  [ -f "$SQLSERVER_DATA/$catalog.db" ] || mono "$top/stubs/SqlServer/sqlcmd/bin/Debug/net48/sqlcmd.exe" -d "$catalog" -i "$top/GeneralDataService/database/magicwhs.sql" >/dev/null || return 1
   if [ -z "${SITE_DIR:-}" ]; then
-    cp "$top"/001_ExdButton/bin/Debug/net48/*.dll "$site/bin/"
-    cp "$top"/001_ExdButton/example/ExdButtonExample.aspx "$site/"
+    cp "$top"/ExdButton/bin/Debug/net48/*.dll "$site/bin/"
+    cp "$top"/ExdButton/example/ExdButtonExample.aspx "$site/"
     cp "$top"/stubs/MagicControls/Xml.aspx "$site/"
   fi
   sed -e "s|@PORT@|$SITE_PORT|" -e "s|@FCGI@|$fcgi|" -e "s|@RUN@|$run|g" "$top/tools/nginx.conf" > $run/nginx.conf

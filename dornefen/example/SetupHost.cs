@@ -54,16 +54,16 @@ static class SetupHost
 	static void LayOut(string location)
 	{
 		string top = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
-		string site = Path.Combine(top, "002_GeneralDataService/site");
+		string site = Path.Combine(top, "GeneralDataService/site");
 		Directory.CreateDirectory(Path.Combine(location, "bin"));
 		Directory.CreateDirectory(Path.Combine(location, "database"));
 		foreach (string file in new[] { "DataService.asmx", "web.config" })
 			File.Copy(Path.Combine(site, file), Path.Combine(location, file), true);
-		foreach (string dll in Directory.GetFiles(Path.Combine(top, "002_GeneralDataService/bin/Debug/net48"), "*.dll"))
+		foreach (string dll in Directory.GetFiles(Path.Combine(top, "GeneralDataService/bin/Debug/net48"), "*.dll"))
 			File.Copy(dll, Path.Combine(location, "bin", Path.GetFileName(dll)), true);
-		string backup = Path.Combine(top, "002_GeneralDataService/database/magicwhs.sql");
+		string backup = Path.Combine(top, "GeneralDataService/database/magicwhs.sql");
 		if (File.Exists(backup)) File.Copy(backup, Path.Combine(location, "database/magicjxc.bak"), true);
-		File.WriteAllText(Path.Combine(location, "login.aspx"), File.ReadAllText(Path.Combine(top, "003_dornefen/example/login.aspx")), Encoding.GetEncoding("gb2312"));
+		File.WriteAllText(Path.Combine(location, "login.aspx"), File.ReadAllText(Path.Combine(top, "dornefen/example/login.aspx")), Encoding.GetEncoding("gb2312"));
 		// the setup program's privileged part: a non-administrator cannot create the key, and Installer1 refuses
 		try { Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Zenlavia\whs").Close(); }
 		catch (System.Security.SecurityException) { }
