@@ -269,10 +269,10 @@ namespace ExdButton
 							}
 						}
 						//传入参数，设打印宽度
-						string updateSql= BuildXml(780, dataSet1,ButtonArray1);
-						if (updateSql != null)
+						string printUrl= BuildXml(780, dataSet1,ButtonArray1);
+						if (printUrl != null)
 						{
-							ButtonArray1.OpenPrintDialog("print.aspx?url=" + updateSql);
+							ButtonArray1.OpenPrintDialog("print.aspx?url=" + printUrl);
 						}
 						else
 						{
@@ -796,7 +796,7 @@ namespace ExdButton
 							myDataAccess.Dispose();
 
 							//跳转到序列号录入界面
-							string yrlt="<script language=javascript>window.showModelessDialog('SerialNoCard.aspx?id=" + this.Page.Server.UrlEncode(theId) 
+							string script="<script language=javascript>window.showModelessDialog('SerialNoCard.aspx?id=" + this.Page.Server.UrlEncode(theId) 
 								+ "&num=" + num 
 								+ "&slen=" + stringserlen 
 								+ "&inoutflag=" + rValidFlag 
@@ -805,7 +805,7 @@ namespace ExdButton
 								+ "&whs=" + this.Page.Server.UrlEncode(whs) 
 								+ "&serials=" + this.Page.Server.UrlEncode(availSerials)  
 								+ "',window);</script>";
-							this.Page.Response.Write(yrlt);
+							this.Page.Response.Write(script);
 						}
 						catch
 						{
@@ -888,7 +888,7 @@ namespace ExdButton
 							newDataRow["mprod"] = dataRowView["mprod"];
 							newDataRow["mproddesc"] = dataRowView["mproddesc"];
 							newDataRow["mprodsize"] = dataRowView["mprodsize"];
-							newDataRow["issqty"] = Convert.ToDecimal (Convert.ToDecimal (dataRowView["mqty"]) / Convert.ToDecimal (smastersets) * Convert.ToDecimal (sets));
+							newDataRow["issqty"] = Convert.ToDecimal (dataRowView["mqty"]) / Convert.ToDecimal (smastersets) * Convert.ToDecimal (sets);
 							myDataSetDetail.Tables[0].Rows.Add(newDataRow);
 						}
 
@@ -915,7 +915,7 @@ namespace ExdButton
 						//查询日期
 						if (
 							dataSet1.Tables[this.Page.Session["head"].ToString().Trim()].Columns["fromdate"].ExtendedProperties["text"].ToString().Trim()!="" 
-							&& Convert.ToString (dataSet1.Tables[this.Page.Session["head"].ToString().Trim()].Columns["todate"].ExtendedProperties["text"].ToString().Trim())!=""
+							&& dataSet1.Tables[this.Page.Session["head"].ToString().Trim()].Columns["todate"].ExtendedProperties["text"].ToString().Trim()!=""
 							)
 						{
 							//查询日期合格
@@ -959,8 +959,7 @@ namespace ExdButton
 			int total_num=0;
 			string blockno_expand="";
 
-			string oldoutno=outno;
-			string[] arr = oldoutno.Split(',');
+			string[] arr = outno.Split(',');
 			for (int i = 0 ; i < arr.Length ; i++)
 			{
 				if(arr[i].IndexOf("-")>0)
@@ -978,7 +977,7 @@ namespace ExdButton
 						//bno1<bno2
 						if (!(bno1<bno2))
 						{
-							MessageBox("出厂编号中" + arr[i].ToString() + "的起始编号大于等于截至编号了，格式有错！");
+							MessageBox("出厂编号中" + arr[i] + "的起始编号大于等于截至编号了，格式有错！");
 							return null;
 						}
 						//限制最大连号数
@@ -1034,8 +1033,7 @@ namespace ExdButton
 		    //检查出厂编号格式，并核对出厂编号个数是否等于数量
 		    public bool OutNoCheck(string outno,int num)
 		    {
-				string oldoutno=outno;
-				string[] arr = oldoutno.Split(',');
+				string[] arr = outno.Split(',');
 
 				int total_num=0;
 
@@ -1055,7 +1053,7 @@ namespace ExdButton
 							//bno1<bno2
 							if (!(bno1<bno2))
 							{
-								MessageBox("出厂编号中" + arr[i].ToString() + "的起始编号大于等于截至编号了，格式有错！");
+								MessageBox("出厂编号中" + arr[i] + "的起始编号大于等于截至编号了，格式有错！");
 								return false;
 							}
 
@@ -1285,12 +1283,12 @@ namespace ExdButton
 
 					
 						//数量
-						string intString=prttable_temp.Rows[i]["qty"].ToString().Trim();
-						decimal decString=Convert.ToDecimal(intString);
-						int theString= Convert.ToInt16(decString);
-						intString=Convert.ToString(theString);
+						string qty=prttable_temp.Rows[i]["qty"].ToString().Trim();
+						decimal decQty=Convert.ToDecimal(qty);
+						int intQty= Convert.ToInt16(decQty);
+						qty=Convert.ToString(intQty);
 
-						ButtonArray1.BuildXmlText(doc,page,intString,d_n_x,d_bc_y,"50","30","宋体","10","Black","true","false","false","left");
+						ButtonArray1.BuildXmlText(doc,page,qty,d_n_x,d_bc_y,"50","30","宋体","10","Black","true","false","false","left");
 
 						//仓库
 						string d_lcl=prttable_temp.Rows[i]["warehousename"].ToString().Trim();
@@ -1320,23 +1318,23 @@ namespace ExdButton
 				}//end page
 
 				//报表编号
-				string ychuri=ButtonArray1.GetObjNo("report");
+				string reportid=ButtonArray1.GetObjNo("report");
 
 				//将保存好的XML文件生成。
-				System.IO.StringWriter writer3=new System.IO.StringWriter();
-				System.Xml.XmlTextWriter tryXML=new System.Xml.XmlTextWriter(writer3);
+				System.IO.StringWriter writer=new System.IO.StringWriter();
+				System.Xml.XmlTextWriter xmlWriter=new System.Xml.XmlTextWriter(writer);
 
-				doc.WriteTo(tryXML); 
+				doc.WriteTo(xmlWriter); 
 
 				//插入数据到报表库
-				string tmp1=ButtonArray1.formaterowcol(writer3.ToString());
-				string tmp3=System.DateTime.Now.Year.ToString() + "-" + System.DateTime.Now.Month.ToString() + "-" + System.DateTime.Now.Day.ToString() + " " + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
-				string tmp4="insert into reportset(reportid,reportdata,reporttime,reportowner) values ('" + ychuri + "','" + tmp1 + "','" + tmp3 + "','" + SqlQuote(this.Page.Session["user"].ToString()) + "')";
+				string reportdata=ButtonArray1.formaterowcol(writer.ToString());
+				string reporttime=System.DateTime.Now.Year.ToString() + "-" + System.DateTime.Now.Month.ToString() + "-" + System.DateTime.Now.Day.ToString() + " " + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+				string insertSql="insert into reportset(reportid,reportdata,reporttime,reportowner) values ('" + reportid + "','" + reportdata + "','" + reporttime + "','" + SqlQuote(this.Page.Session["user"].ToString()) + "')";
 
-				myDataService.ExecuteNonQuery(tmp4,1000);
+				myDataService.ExecuteNonQuery(insertSql,1000);
 
 				myDataService.Dispose();
-				return ychuri;
+				return reportid;
 		    }//end func
 
 
@@ -1469,12 +1467,12 @@ namespace ExdButton
 
 					
 						//数量
-						string intString=prttable_temp.Rows[i]["qty"].ToString().Trim();
-						decimal decString=Convert.ToDecimal(intString);
-						int theString= Convert.ToInt16(decString);
-						intString=Convert.ToString(theString);
+						string qty=prttable_temp.Rows[i]["qty"].ToString().Trim();
+						decimal decQty=Convert.ToDecimal(qty);
+						int intQty= Convert.ToInt16(decQty);
+						qty=Convert.ToString(intQty);
 
-						ButtonArray1.BuildXmlText(doc,page,intString,d_n_x,d_bc_y,"50","30","宋体","10","Black","true","false","false","left");
+						ButtonArray1.BuildXmlText(doc,page,qty,d_n_x,d_bc_y,"50","30","宋体","10","Black","true","false","false","left");
 
 						//仓库
 						string d_lcl=prttable_temp.Rows[i]["warehousename"].ToString().Trim();
@@ -1504,23 +1502,23 @@ namespace ExdButton
 				}//end page
 
 				//报表编号
-				string ychuri=ButtonArray1.GetObjNo("report");
+				string reportid=ButtonArray1.GetObjNo("report");
 
 				//将保存好的XML文件生成。
-				System.IO.StringWriter writer3=new System.IO.StringWriter();
-				System.Xml.XmlTextWriter tryXML=new System.Xml.XmlTextWriter(writer3);
+				System.IO.StringWriter writer=new System.IO.StringWriter();
+				System.Xml.XmlTextWriter xmlWriter=new System.Xml.XmlTextWriter(writer);
 
-				doc.WriteTo(tryXML);
+				doc.WriteTo(xmlWriter);
 
 				//插入数据到报表库
-				string tmp1=ButtonArray1.formaterowcol(writer3.ToString());
-				string tmp3=System.DateTime.Now.Year.ToString() + "-" + System.DateTime.Now.Month.ToString() + "-" + System.DateTime.Now.Day.ToString() + " " + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
-				string tmp4="insert into reportset(reportid,reportdata,reporttime,reportowner) values ('" + ychuri + "','" + tmp1 + "','" + tmp3 + "','" + SqlQuote(this.Page.Session["user"].ToString()) + "')";
+				string reportdata=ButtonArray1.formaterowcol(writer.ToString());
+				string reporttime=System.DateTime.Now.Year.ToString() + "-" + System.DateTime.Now.Month.ToString() + "-" + System.DateTime.Now.Day.ToString() + " " + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+				string insertSql="insert into reportset(reportid,reportdata,reporttime,reportowner) values ('" + reportid + "','" + reportdata + "','" + reporttime + "','" + SqlQuote(this.Page.Session["user"].ToString()) + "')";
 
-				myDataService.ExecuteNonQuery(tmp4,1000);
+				myDataService.ExecuteNonQuery(insertSql,1000);
 
 				myDataService.Dispose();
-				return ychuri;
+				return reportid;
 			}//end func
 	}
 }
