@@ -158,7 +158,7 @@ namespace GeneralDataService {
             DataSet dsret = new DataSet();
             System.Data.DataTable myTable;
             System.Data.OleDb.OleDbConnection cn=this.SqlConnection1;
-            myTable=doing(col0,col1,col2,tablename,cn,defaultflag);
+            myTable=Pivot(col0,col1,col2,tablename,cn,defaultflag);
             for(int i=1;i<myTable.Columns.Count;i++)
             {
                 myTable.Columns[i].ExtendedProperties["title"]=myTable.Columns[i].ColumnName;
@@ -300,7 +300,7 @@ namespace GeneralDataService {
                 DataSet1.Tables[EntityName].ExtendedProperties.Add("keys",keys);
             }else{
                 SqlCommand1.CommandText="select text from syscomments where id in (select id from sysobjects where name='" + escapevalue(EntityName) +"' and xtype='V')"; 
-                string viewsource=(string)SqlCommand1.ExecuteScalar().ToString();
+                string viewsource=SqlCommand1.ExecuteScalar().ToString();
                 if (viewsource.ToUpper().IndexOf("SCHEMABINDING")>0){
                     int firstindex=viewsource.ToUpper().IndexOf("SELECT")+6;
                     int lastindex=viewsource.ToUpper().IndexOf("FROM");
@@ -315,12 +315,12 @@ namespace GeneralDataService {
                         System.Data.OleDb.OleDbDataReader DataReader;
                         DataReader=SqlCommand1.ExecuteReader();
                         while(DataReader.Read()){                            
-                            if(strProps.IndexOf(DataReader.GetString(0).ToString().Trim())>0){
-                                int i=strProps.IndexOf(DataReader.GetString(0).ToString().Trim());
-                                int j=DataReader.GetString(0).ToString().Trim().Length;
+                            if(strProps.IndexOf(DataReader.GetString(0).Trim())>0){
+                                int i=strProps.IndexOf(DataReader.GetString(0).Trim());
+                                int j=DataReader.GetString(0).Trim().Length;
                                 string Nextchar=strProps.Substring(i+j,1).Trim();
                                 if(Nextchar==""||Nextchar==","){
-                                    int firstindexs=strProps.IndexOf(DataReader.GetString(0).ToString().Trim());
+                                    int firstindexs=strProps.IndexOf(DataReader.GetString(0).Trim());
                                     int lastindexs=0;                                        
                                     if(strProps.IndexOf(",",firstindexs)<0){
                                         lastindexs=strProps.Length-1;                                        
@@ -348,12 +348,12 @@ namespace GeneralDataService {
                         System.Data.OleDb.OleDbDataReader DataReader;
                         DataReader=SqlCommand1.ExecuteReader();
                         while(DataReader.Read()){                            
-                            if(strProps.IndexOf(DataReader.GetString(0).ToString().Trim())>0){
-                                int i=strProps.IndexOf(DataReader.GetString(0).ToString().Trim());
-                                int j=DataReader.GetString(0).ToString().Trim().Length;
+                            if(strProps.IndexOf(DataReader.GetString(0).Trim())>0){
+                                int i=strProps.IndexOf(DataReader.GetString(0).Trim());
+                                int j=DataReader.GetString(0).Trim().Length;
                                 string Nextchar=strProps.Substring(i+j,1).Trim();
                                 if(Nextchar==""||Nextchar==","){
-                                    int firstindexs=strProps.IndexOf(DataReader.GetString(0).ToString().Trim());
+                                    int firstindexs=strProps.IndexOf(DataReader.GetString(0).Trim());
                                     int lastindexs=0;                                        
                                     if(strProps.IndexOf(",",firstindexs)<0){
                                         lastindexs=strProps.Length-1;                                        
@@ -676,21 +676,21 @@ namespace GeneralDataService {
                                         string TmpColumnname;
                                         if(nexti<0){
                                             TmpColumnname=strColumns.Substring(tmpnexti).Trim();
-                                            if(dr[TmpColumnname.ToString().Trim()]==System.DBNull.Value){
-                                                sqlInsert=sqlInsert.Replace("("+TmpColumnname.ToString().Trim()+" ,","(").Replace(", "+TmpColumnname.ToString().Trim()+" ","");
+                                            if(dr[TmpColumnname.Trim()]==System.DBNull.Value){
+                                                sqlInsert=sqlInsert.Replace("("+TmpColumnname.Trim()+" ,","(").Replace(", "+TmpColumnname.Trim()+" ","");
                                                 if(strData.IndexOf(",")>0) {                                                                                                                
                                                     strData=strData.Substring(0,strData.Length-1)+")";                                                    
                                                 }
                                             }else{
-                                                strData+="'"+formaterowcol(dr[TmpColumnname.ToString().Trim()].ToString())+"')";
+                                                strData+="'"+formaterowcol(dr[TmpColumnname.Trim()].ToString())+"')";
                                             }                                            
                                             Lastone=true;                            
                                         }else{
                                             TmpColumnname=strColumns.Substring(tmpnexti,nexti-tmpnexti);
-                                            if(dr[TmpColumnname.ToString().Trim()]==System.DBNull.Value){
-                                                sqlInsert=sqlInsert.Replace("("+TmpColumnname.ToString().Trim()+" ,","(").Replace(", "+TmpColumnname.ToString().Trim()+" ","" );
+                                            if(dr[TmpColumnname.Trim()]==System.DBNull.Value){
+                                                sqlInsert=sqlInsert.Replace("("+TmpColumnname.Trim()+" ,","(").Replace(", "+TmpColumnname.Trim()+" ","" );
                                             }else{
-                                                strData+="'"+formaterowcol(dr[TmpColumnname.ToString().Trim()].ToString())+"',";                                                
+                                                strData+="'"+formaterowcol(dr[TmpColumnname.Trim()].ToString())+"',";                                                
                                             }
                                             tmpnexti=nexti+1;
                                         }
@@ -716,16 +716,16 @@ namespace GeneralDataService {
                                     string TmpColumnname;
                                     if(nexti1<0){
                                         TmpColumnname=mstrColumns.Substring(tmpnexti1).Trim();
-                                        if(dr[TmpColumnname.ToString().Trim()]==System.DBNull.Value){
+                                        if(dr[TmpColumnname.Trim()]==System.DBNull.Value){
                                             sqlUpdate+=TmpColumnname+"=NULL WHERE 1=1 ";
                                         }else{
-                                            sqlUpdate+=TmpColumnname+"='"+formaterowcol(dr[TmpColumnname.ToString().Trim()].ToString())+"' "+"WHERE 1=1 ";
+                                            sqlUpdate+=TmpColumnname+"='"+formaterowcol(dr[TmpColumnname.Trim()].ToString())+"' "+"WHERE 1=1 ";
                                         }
                                         Lastone1=true;                            
                                     }else{
                                         TmpColumnname=mstrColumns.Substring(tmpnexti1,nexti1-tmpnexti1);
-                                        if(dr[TmpColumnname.ToString().Trim()]!=System.DBNull.Value){
-                                            sqlUpdate+=TmpColumnname+"='"+formaterowcol(dr[TmpColumnname.ToString().Trim()].ToString())+"',";                                                
+                                        if(dr[TmpColumnname.Trim()]!=System.DBNull.Value){
+                                            sqlUpdate+=TmpColumnname+"='"+formaterowcol(dr[TmpColumnname.Trim()].ToString())+"',";                                                
                                         }else{
                                             sqlUpdate+=TmpColumnname+"=NULL,";
                                         }
@@ -915,21 +915,21 @@ namespace GeneralDataService {
                                         string TmpColumnname;
                                         if(nexti2<0){
                                             TmpColumnname=strColumns.Substring(tmpnexti2).Trim();
-                                            if(tmpdr[TmpColumnname.ToString().Trim()]==System.DBNull.Value){
-                                                sqlInsert=sqlInsert.Replace("("+TmpColumnname.ToString().Trim()+" ,","(").Replace(", "+TmpColumnname.ToString().Trim()+" ","");
+                                            if(tmpdr[TmpColumnname.Trim()]==System.DBNull.Value){
+                                                sqlInsert=sqlInsert.Replace("("+TmpColumnname.Trim()+" ,","(").Replace(", "+TmpColumnname.Trim()+" ","");
                                                 if(strData.IndexOf(",")>0) {                                                                                                                
                                                     strData=strData.Substring(0,strData.Length-1)+")";                                                    
                                                 }
                                             }else{
-                                                strData+="'"+formaterowcol(tmpdr[TmpColumnname.ToString().Trim()].ToString())+"')";
+                                                strData+="'"+formaterowcol(tmpdr[TmpColumnname.Trim()].ToString())+"')";
                                             }                                            
                                             Lastone2=true;                            
                                         }else{
                                             TmpColumnname=strColumns.Substring(tmpnexti2,nexti2-tmpnexti2);
-                                            if(tmpdr[TmpColumnname.ToString().Trim()]==System.DBNull.Value){
-                                                sqlInsert=sqlInsert.Replace("("+TmpColumnname.ToString().Trim()+" ,","(").Replace(", "+TmpColumnname.ToString().Trim()+" ","");
+                                            if(tmpdr[TmpColumnname.Trim()]==System.DBNull.Value){
+                                                sqlInsert=sqlInsert.Replace("("+TmpColumnname.Trim()+" ,","(").Replace(", "+TmpColumnname.Trim()+" ","");
                                             }else{
-                                                strData+="'"+formaterowcol(tmpdr[TmpColumnname.ToString().Trim()].ToString())+"',";                                                
+                                                strData+="'"+formaterowcol(tmpdr[TmpColumnname.Trim()].ToString())+"',";                                                
                                             }
                                             tmpnexti2=nexti2+1;
                                         }
@@ -956,16 +956,16 @@ namespace GeneralDataService {
                                     string TmpColumnname;
                                     if(nexti1<0){
                                         TmpColumnname=mstrColumns.Substring(tmpnexti1).Trim();
-                                        if(tmpdr[TmpColumnname.ToString().Trim()]==System.DBNull.Value){
+                                        if(tmpdr[TmpColumnname.Trim()]==System.DBNull.Value){
                                             sqlUpdate+=TmpColumnname+"=NULL WHERE 1=1 ";
                                         }else{
-                                            sqlUpdate+=TmpColumnname+"='"+formaterowcol(tmpdr[TmpColumnname.ToString().Trim()].ToString())+"' "+"WHERE 1=1 ";
+                                            sqlUpdate+=TmpColumnname+"='"+formaterowcol(tmpdr[TmpColumnname.Trim()].ToString())+"' "+"WHERE 1=1 ";
                                         }
                                         Lastone1=true;                            
                                     }else{
                                         TmpColumnname=mstrColumns.Substring(tmpnexti1,nexti1-tmpnexti1);
-                                        if(tmpdr[TmpColumnname.ToString().Trim()]!=System.DBNull.Value){
-                                            sqlUpdate+=TmpColumnname+"='"+formaterowcol(tmpdr[TmpColumnname.ToString().Trim()].ToString())+"',";                                                
+                                        if(tmpdr[TmpColumnname.Trim()]!=System.DBNull.Value){
+                                            sqlUpdate+=TmpColumnname+"='"+formaterowcol(tmpdr[TmpColumnname.Trim()].ToString())+"',";                                                
                                         }else{
                                             sqlUpdate+=TmpColumnname+"=NULL,";
                                         }
@@ -1053,7 +1053,7 @@ namespace GeneralDataService {
             DataSet resultset=new DataSet();
             DataTable gridrs=new DataTable();
             string strTable="#mbmcx";
-            SqlCommand1.CommandText= "execute getmbmcx '" + escapevalue(prod.ToString().Trim())+ "'," + direction.ToString().Trim() + "," +levelflag.ToString().Trim()+ ",'"+escapevalue(sqlWhere)+"'";
+            SqlCommand1.CommandText= "execute getmbmcx '" + escapevalue(prod.Trim())+ "'," + direction.ToString().Trim() + "," +levelflag.ToString().Trim()+ ",'"+escapevalue(sqlWhere)+"'";
             SqlCommand1.CommandTimeout=TimeOut;
             System.Data.OleDb.OleDbDataAdapter DataAdapter1=new System.Data.OleDb.OleDbDataAdapter(SqlCommand1);
             DataAdapter1.Fill(resultset,strTable);
@@ -1111,7 +1111,7 @@ namespace GeneralDataService {
         public DataSet Getfma(string prod,int TimeOut,string lang) {
             DataSet resultset=new DataSet();
             string strTable="#fma";       
-            SqlCommand1.CommandText= "execute getfma '" + escapevalue(prod.ToString().Trim()) + "'";
+            SqlCommand1.CommandText= "execute getfma '" + escapevalue(prod.Trim()) + "'";
             SqlCommand1.CommandTimeout=TimeOut;
             System.Data.OleDb.OleDbDataAdapter DataAdapter1=new System.Data.OleDb.OleDbDataAdapter(SqlCommand1);
             DataAdapter1.Fill(resultset,strTable);
@@ -1146,7 +1146,7 @@ namespace GeneralDataService {
                 else return null;
             }
         }
-        public System.Data.DataTable doing(string col0,string col1,string col2,string tablename,System.Data.OleDb.OleDbConnection cn,bool defaultflag)
+        public System.Data.DataTable Pivot(string col0,string col1,string col2,string tablename,System.Data.OleDb.OleDbConnection cn,bool defaultflag)
         {
             System.Data.DataTable myTable=new System.Data.DataTable("result");
             System.Data.OleDb.OleDbConnection dbcn;
@@ -1246,7 +1246,7 @@ namespace GeneralDataService {
             foreach(System.Data.DataColumn col in cols)
             {
                 sqltype=DataType2SqlType(col.DataType.ToString());
-                cname=col.ColumnName.ToString();
+                cname=col.ColumnName;
                 if(i==0)
                 {
                     sql="create table "+tablename+"([" +cname+"] "+sqltype+")";
@@ -1325,7 +1325,7 @@ namespace GeneralDataService {
         }
         private int CheckTop(string sql)
         {
-            int i=System.Convert.ToInt16(sql.ToLower().IndexOf(" top ".ToString()));
+            int i=System.Convert.ToInt16(sql.ToLower().IndexOf(" top "));
             if(i>0){
                 return i;
             }else{
@@ -1336,7 +1336,7 @@ namespace GeneralDataService {
         private void SqlFitProvider(System.Data.OleDb.OleDbCommand Command1)
         {
             string strsql=Command1.CommandText.ToLower();
-            switch(Command1.Connection.Provider.ToString().Trim()){
+            switch(Command1.Connection.Provider.Trim()){
                     case "SQLOLEDB.1":
                         break;
                     case "MSDAORA":
