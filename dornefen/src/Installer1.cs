@@ -64,8 +64,8 @@ namespace dornefen
 		{
 			XmlDocument xmldoc=new XmlDocument();
 			String directory = Context.Parameters["AppLocation"].ToString();
-			String woljufilename=directory+"web.config";
-			xmldoc.Load(woljufilename);
+			String configfilename=directory+"web.config";
+			xmldoc.Load(configfilename);
 			foreach (XmlNode nodes in xmldoc["configuration"]["appSettings"])
 			{
 				XmlElement xe=(XmlElement)nodes;
@@ -86,7 +86,7 @@ namespace dornefen
 			string newhttpurl=RetHttpUrl();
 			WriteLog(nodevalue.InnerText);
 			nodevalue.InnerText=nodevalue.InnerText.Replace("http://localhost/magicerp",newhttpurl);
-			xmldoc.Save(woljufilename);
+			xmldoc.Save(configfilename);
 		}	
 
 		private void ReviseOther()
@@ -165,7 +165,7 @@ namespace dornefen
 				bl3=true;
 				WriteLog(CustBottom2);
 			}
-			if((bl1||bl2||bl3)==true)
+			if(bl1||bl2||bl3)
 			{
 			//写文件
 			fs = new FileStream(strfilename, FileMode.Create, FileAccess.Write);
@@ -221,15 +221,15 @@ namespace dornefen
 			}
 			catch(System.Runtime.InteropServices.COMException e)
 			{
-				WriteLog(e.Message.ToString().Trim());
+				WriteLog(e.Message.Trim());
 			}
 		}
 
 		private string RetHttpUrl()
 		{
-			String ConfigV = Context.Parameters["AppID"].ToString();
-			WriteLog(ConfigV);
-			string newhttpurl="http://localhost:7756/ApplicationDetails.aspx?AppID="+ConfigV;
+			String appid = Context.Parameters["AppID"].ToString();
+			WriteLog(appid);
+			string newhttpurl="http://localhost:7756/ApplicationDetails.aspx?AppID="+appid;
 			System.Net.WebRequest request=System.Net.WebRequest.Create(newhttpurl);
 			request.Credentials=System.Net.CredentialCache.DefaultCredentials;
 			System.Net.HttpWebResponse response=(System.Net.HttpWebResponse)request.GetResponse();
@@ -238,12 +238,12 @@ namespace dornefen
 			string htmlstring=reader.ReadToEnd();
 			reader.Close();
 			response.Close();
-			int sum1=htmlstring.ToLower().IndexOf("porttextbox");
-			string sum2=htmlstring.ToLower().Substring(sum1);
-			int sum3=sum2.IndexOf("value=\"");
-			string sport=sum2.Substring(sum3+7);
-			int sum4=sport.IndexOf("\"");
-			string port=sport.Substring(0,sum4);
+			int boxpos=htmlstring.ToLower().IndexOf("porttextbox");
+			string boxhtml=htmlstring.ToLower().Substring(boxpos);
+			int valuepos=boxhtml.IndexOf("value=\"");
+			string sport=boxhtml.Substring(valuepos+7);
+			int quotepos=sport.IndexOf("\"");
+			string port=sport.Substring(0,quotepos);
 			newhttpurl="http://localhost:"+port;
 			WriteLog(newhttpurl);
 			return newhttpurl;
@@ -314,8 +314,8 @@ namespace dornefen
 			SqlConnection PubConn=new SqlConnection();
 			String DBName=appname;
 			String ConnectionString="data source="+instancename+";database=master;integrated security=SSPI;";
-			string tempV = "DROP DATABASE " + DBName;
-			SqlCommand PubSqlCmd=new SqlCommand(tempV,PubConn);
+			string dropsql = "DROP DATABASE " + DBName;
+			SqlCommand PubSqlCmd=new SqlCommand(dropsql,PubConn);
 			PubConn.ConnectionString=ConnectionString;
 			try
 			{
@@ -371,7 +371,7 @@ namespace dornefen
 			}
 			catch (System.Runtime.InteropServices.COMException e)
 			{
-				WriteLog(e.Message.ToString().Trim());
+				WriteLog(e.Message.Trim());
 			throw new System.ApplicationException("安装失败！");
 			}
 		}
