@@ -112,8 +112,8 @@ namespace RemotePrint
                 if(startx!="" && starty!="")
                 {
                 //重新设定页边距
-                    printDocument1.DefaultPageSettings.Margins.Top   =(int)Convert.ToInt16( Convert.ToInt16(starty)/0.26458);
-                    printDocument1.DefaultPageSettings.Margins.Left  =(int)Convert.ToInt16( Convert.ToInt16(startx)/0.26458);
+                    printDocument1.DefaultPageSettings.Margins.Top   =Convert.ToInt16( Convert.ToInt16(starty)/0.26458);
+                    printDocument1.DefaultPageSettings.Margins.Left  =Convert.ToInt16( Convert.ToInt16(startx)/0.26458);
                 }
                 this.Cursor=Cursors.Default;
                 label1.Text="报表数据加载完毕！";
@@ -658,7 +658,7 @@ namespace RemotePrint
                     break;
             }
             sf.LineAlignment=StringAlignment.Center;
-            RectangleF rect=new RectangleF((float)x,(float)y,(float)width,(float)height);
+            RectangleF rect=new RectangleF(x,y,width,height);
             g.DrawString(td.InnerText,drawfont,brush,rect,sf);
             drawfont.Dispose();brush.Dispose();sf.Dispose();
         }

@@ -1,6 +1,5 @@
 using System.Drawing ; 
 using System.Drawing.Printing ; 
-using System.Drawing.Printing ; 
 
 namespace RemotePrint
 {

@@ -70,7 +70,7 @@ namespace RemotePrint
             // clipped to h.
             if (h != 0)
             {
-                RectangleF rect = new RectangleF((float)x, (float)y, (float)w, (float)h);
+                RectangleF rect = new RectangleF(x, y, w, h);
                 g.DrawString(text.InnerText, font, brush, rect, stringformat);
             }
             else

@@ -57,88 +57,87 @@ namespace RemotePrint
 			Excel._Worksheet xlSheet = (Excel._Worksheet)xlBook.ActiveSheet ;//创建新的Sheet
 			try
 			{
-				// Despite the name this is the row counter: headers go on row 4, data rows start at 5.
-				int colIndex1 = 4; //Excel表格中的行，从第4行开始
+				// Headers go on row 4, data rows start at 5.
+				int rowIndex = 4; //Excel表格中的行，从第4行开始
 				// Column counter starts at 1 and is incremented before use, so the first column lands
 				// in column 2 and column 1 stays empty.
-				int colIndex2 = 1; //Excel表格中的列
+				int colIndex = 1; //Excel表格中的列
 			
 				//列头
 				foreach(DataColumn col in dt.Columns)
 				{
-					colIndex2++;
+					colIndex++;
 					//.cells[row, col]
 
 					//特别解释：excel中的“A,B,C,D”等列头标签，在这里是由1,2,3,4，等数字来完成的
-					xlApp.Cells[colIndex1,colIndex2] = col.ColumnName; //加入列头
+					xlApp.Cells[rowIndex,colIndex] = col.ColumnName; //加入列头
 					//加粗
-					xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).Font.Bold =true;
+					xlSheet.get_Range(xlApp.Cells[rowIndex,colIndex],xlApp.Cells[rowIndex,colIndex]).Font.Bold =true;
 					//水平居中
-					xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
+					xlSheet.get_Range(xlApp.Cells[rowIndex,colIndex],xlApp.Cells[rowIndex,colIndex]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
 					//选择范围
-					xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).Select();
+					xlSheet.get_Range(xlApp.Cells[rowIndex,colIndex],xlApp.Cells[rowIndex,colIndex]).Select();
 					//背景色
-					xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).Interior.ColorIndex = this.titleColorindex;
+					xlSheet.get_Range(xlApp.Cells[rowIndex,colIndex],xlApp.Cells[rowIndex,colIndex]).Interior.ColorIndex = this.titleColorindex;
 				}
 
 				//数据
 				foreach(DataRow row in dt.Rows)
 				{
-					// Each data row goes one row below the previous one; after the loop colIndex1 is
+					// Each data row goes one row below the previous one; after the loop rowIndex is
 					// the last data row (4 if the table is empty).
-					colIndex1++;
+					rowIndex++;
 
 					// Reset so each row again starts writing at column 2.
-					colIndex2 = 1;
+					colIndex = 1;
 					foreach(DataColumn col in dt.Columns)
 					{
-						colIndex2++;
+						colIndex++;
 						// Dates are written as "yyyy-MM-dd" text; a DBNull value leaves the cell empty.
 						if(col.DataType == System.Type.GetType("System.DateTime"))  //当这一列是DateTime类型时，设置单元格为"yyyy-MM-dd"格式
 						{
 							if(!(row[col.ColumnName] is DBNull))
-							xlApp.Cells[colIndex1,colIndex2] = Convert.ToDateTime(row[col.ColumnName].ToString()).ToString("yyyy-MM-dd");
-							xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
+							xlApp.Cells[rowIndex,colIndex] = Convert.ToDateTime(row[col.ColumnName].ToString()).ToString("yyyy-MM-dd");
+							xlSheet.get_Range(xlApp.Cells[rowIndex,colIndex],xlApp.Cells[rowIndex,colIndex]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
 						}
 						else if(col.DataType == System.Type.GetType("System.String"))   //当这一列是String类型时，加入"'"
 						{
 							// The leading apostrophe makes Excel keep the value as text, so strings
 							// such as "007" keep their leading zeros.
-							xlApp.Cells[colIndex1,colIndex2] = "'" + row[col.ColumnName].ToString();
-							xlSheet.get_Range(xlApp.Cells[colIndex1,colIndex2],xlApp.Cells[colIndex1,colIndex2]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
+							xlApp.Cells[rowIndex,colIndex] = "'" + row[col.ColumnName].ToString();
+							xlSheet.get_Range(xlApp.Cells[rowIndex,colIndex],xlApp.Cells[rowIndex,colIndex]).HorizontalAlignment = Excel.XlVAlign.xlVAlignCenter;
 						}
 						else
 						{
-							xlApp.Cells[colIndex1,colIndex2] = row[col.ColumnName].ToString();		
+							xlApp.Cells[rowIndex,colIndex] = row[col.ColumnName].ToString();		
 						}
 					}
 				}
 			
 				//添加合计行
-				int rowCount = colIndex1 + 1;
+				int rowCount = rowIndex + 1;
 
 				// The totals row only gets the label; no sums are written. With 3 data rows it is row
 				// 8 (4 header + 3 data + 1).
 				xlApp.Cells[rowCount,2] = "合计";
 				xlSheet.get_Range(xlApp.Cells[rowCount,2],xlApp.Cells[rowCount,2]).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter ;
-				int CurColumn = 2;
-				xlSheet.get_Range(xlApp.Cells[rowCount,CurColumn],xlApp.Cells[rowCount,colIndex2]).Select();
+				xlSheet.get_Range(xlApp.Cells[rowCount,2],xlApp.Cells[rowCount,colIndex]).Select();
 
-				// Title goes on row 2 and is centred across columns 2..colIndex2 without merging the
+				// Title goes on row 2 and is centred across columns 2..colIndex without merging the
 				// cells.
 				xlApp.Cells[2,2] = strTitle;
 				xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,2]).Font.Bold = true;
 				xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,2]).Font.Size = 22;
-				xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,colIndex2]).Select();
-				xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,colIndex2]).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenterAcrossSelection;
+				xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,colIndex]).Select();
+				xlSheet.get_Range(xlApp.Cells[2,2],xlApp.Cells[2,colIndex]).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenterAcrossSelection;
 
 				// Thin borders on the whole block from the header row to the totals row, then a thick
 				// outline on the four outer edges.
-				xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[rowCount,colIndex2]).Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
+				xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[rowCount,colIndex]).Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
 				xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[rowCount,2]).Borders[Excel.XlBordersIndex.xlEdgeLeft].Weight = Excel.XlBorderWeight.xlThick;
-				xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[4,colIndex2]).Borders[Excel.XlBordersIndex.xlEdgeTop].Weight = Excel.XlBorderWeight.xlThick;
-				xlSheet.get_Range(xlApp.Cells[4,colIndex2],xlApp.Cells[rowCount,colIndex2]).Borders[Excel.XlBordersIndex.xlEdgeRight].Weight = Excel.XlBorderWeight.xlThick;
-				xlSheet.get_Range(xlApp.Cells[rowCount,2],xlApp.Cells[rowCount,colIndex2]).Borders[Excel.XlBordersIndex.xlEdgeBottom].Weight = Excel.XlBorderWeight.xlThick;
+				xlSheet.get_Range(xlApp.Cells[4,2],xlApp.Cells[4,colIndex]).Borders[Excel.XlBordersIndex.xlEdgeTop].Weight = Excel.XlBorderWeight.xlThick;
+				xlSheet.get_Range(xlApp.Cells[4,colIndex],xlApp.Cells[rowCount,colIndex]).Borders[Excel.XlBordersIndex.xlEdgeRight].Weight = Excel.XlBorderWeight.xlThick;
+				xlSheet.get_Range(xlApp.Cells[rowCount,2],xlApp.Cells[rowCount,colIndex]).Borders[Excel.XlBordersIndex.xlEdgeBottom].Weight = Excel.XlBorderWeight.xlThick;
 
 				xlApp.Visible = false;
 				// With alerts off, SaveAs overwrites an existing file without asking.
@@ -258,16 +257,14 @@ namespace RemotePrint
 		private int GetRowIndex(int y)
 		{
 			// Maps a pixel y to a 1-based row, 24 pixels per row: y=0 gives 1, y=50 gives 3.
-			int nRow = y/24 + 1;
-			return nRow;
+			return y/24 + 1;
 		}
 
 		private int GetColIndex(int x)
 		{
 			// Maps a pixel x to a 1-based column, 18 pixels per column: x=40 gives 3.
 			// Convert.ToInt16 overflows once x/18 exceeds 32767.
-			int nColumn = Convert.ToInt16(x/18) + 1;
-			return nColumn;
+			return Convert.ToInt16(x/18) + 1;
 		}
 
 		//输入表格标题
