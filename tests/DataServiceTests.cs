@@ -29,7 +29,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G1_RunsSql()
+	public void RunsSql()
 	{
 		Assert.Equal(1, Service().ExecuteNonQuery("update item set itemdesc=N'整机二' where item='P1'", 30));
 		Assert.Equal("4", Service().ExecuteScalar("select count(*) from item", 30));
@@ -40,7 +40,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G2_RunsSqlInAnotherDatabase()
+	public void RunsSqlInAnotherDatabase()
 	{
 		Assert.Equal(1, Service().ExecuteNonQueryEx("create table log (n int) insert into log values (1)", 30, "magiclog"));
 		Assert.Equal("0", Service().ExecuteScalar("select count(*) from sysobjects where name='log'", 30));
@@ -48,7 +48,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G3_TransactionIsAllOrNothing()
+	public void TransactionIsAllOrNothing()
 	{
 		Assert.Equal("ok", Service().TransactionNonQuery(new[] { "delete from dt where line=2", "update hd set vendor='V2'" }, 30));
 		string message = Service().TransactionNonQuery(new[] { "delete from dt", "insert into hd (hno) values ('H1')" }, 30);
@@ -65,7 +65,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G4_ReadsEntities()
+	public void ReadsEntities()
 	{
 		Assert.Equal(4, Service().GetEntity("item", 30).Tables["item"].Rows.Count);
 		Assert.Equal(2, Service().GetEntityWhere("mbm", 30, "where bprod='P1'").Tables["mbm"].Rows.Count);
@@ -76,7 +76,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G5_ReadsEntityWithTitlesAndKeys()
+	public void ReadsEntityWithTitlesAndKeys()
 	{
 		// a title row for a column the entity no longer has is passed over
 		Service().ExecuteNonQuery("insert into gridtitle (tablename, lang, columnname, title, titlelength) values ('dt','cn','qty',N'数量',8) insert into gridtitle (tablename, lang, columnname, title) values ('dt','cn','gone',N'旧栏')", 30);
@@ -92,7 +92,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G5_KeysOfAViewComeFromItsTables()
+	public void KeysOfAViewComeFromItsTables()
 	{
 		View("vrecv", true);
 		Assert.Equal("hno,line,", Service().GetEntityEx("vrecv", 30, "cn").Tables["vrecv"].ExtendedProperties["keys"]);
@@ -101,7 +101,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G6_SavesChangesAndReportsErrors()
+	public void SavesChangesAndReportsErrors()
 	{
 		DataService s = Service();
 		DataSet ds = s.GetEntity("dt", 30);
@@ -127,7 +127,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G6_SavesAViewsChangesOntoItsTables()
+	public void SavesAViewsChangesOntoItsTables()
 	{
 		View("vrecv", true);
 		DataSet ds = Service().GetEntityEx("vrecv", 30, "cn");
@@ -138,7 +138,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G7_TurnsChangesIntoSql()
+	public void TurnsChangesIntoSql()
 	{
 		DataSet ds = Service().GetEntity("dt", 30);
 		DataTable dt = ds.Tables["dt"];
@@ -161,7 +161,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G7_ViewMustBeSchemaBound()
+	public void ViewMustBeSchemaBound()
 	{
 		View("vplain", false);
 		DataSet ds = Service().GetEntity("vplain", 30);
@@ -170,7 +170,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G8_PivotsATable()
+	public void PivotsATable()
 	{
 		DataTable t = Service().Data1to2("bprod", "bchld", "busage", "mbm", true).Tables[0];
 		Assert.Equal(new[] { "bprod", "col1", "col2", "col3" }, t.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
@@ -180,7 +180,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G9_CreatesATableFromADataTable()
+	public void CreatesATableFromADataTable()
 	{
 		DataSet ds = new DataSet();
 		DataTable t = ds.Tables.Add("imported");
@@ -198,7 +198,7 @@ public class DataServiceTests
 	}
 
 	[Fact]
-	public void G10_BillOfMaterials()
+	public void BillOfMaterials()
 	{
 		DataTable down = Service().GetMbmCx("P1", 0, 1, 30, "cn", "").Tables["#mbmcx"];
 		Assert.Equal(new[] { "1 C2", "1 S1", "2 C1" }, down.Rows.Cast<DataRow>().Select(r => r["levelno"] + " " + r["bchld"]).OrderBy(x => x));
@@ -235,7 +235,7 @@ public class DataServiceTests
 public class DataServiceHttpTests
 {
 	[Fact]
-	public void G1_AnswersOverHttp()
+	public void AnswersOverHttp()
 	{
 		string url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("SITE_PORT") ?? "8080") + "/DataService.asmx/ExecuteScalar?timeout=30&sql=";
 		XmlDocument answer = new XmlDocument();

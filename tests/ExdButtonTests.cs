@@ -63,7 +63,7 @@ public class ExdButtonTests
 	}
 
 	[Fact]
-	public void E1000_PurchaseOrderToNewReceipt()
+	public void Transcode1000_PurchaseOrderToNewReceipt()
 	{
 		Seed("insert into hph values ('PO1','V1',N'供应商一',250,1) insert into hph values ('PO2','V1',N'供应商一',10,0)",
 			"insert into hpo values (11,'PO1','A1',N'轴',12.5,20,5) insert into hpo values (12,'PO1','A2',N'盖',5,10,0)");
@@ -83,7 +83,7 @@ public class ExdButtonTests
 	const string Receipt = "receive:where receiveno='{0}';receivedt:where receiveno='{0}'";
 
 	[Fact]
-	public void E1001_SavesReceiptCheckingFactoryNumbers()
+	public void Transcode1001_SavesReceiptCheckingFactoryNumbers()
 	{
 		Seed("insert into receive (receiveno, fromno, vendorname, confirmflag) values ('R1','ff006',N'供应商一',0)",
 			"insert into receivedt values ('R1',1,'M1','D-1',N'整机',3,'03',N'总成库','',null) insert into receivedt values ('R1',2,'A1','D-2',N'轴',5,'01',N'原料库','',null)",
@@ -109,7 +109,7 @@ public class ExdButtonTests
 	[InlineData("1-a", "出厂编号中含有非数字！")]
 	[InlineData("1,x", "出厂编号中含有非数字！")]
 	[InlineData("1-3,7", "出厂编号个数和该明细的数据不一致！")]
-	public void E1001_RefusesBadFactoryNumbers(string outno, string message)
+	public void Transcode1001_RefusesBadFactoryNumbers(string outno, string message)
 	{
 		if (Scalar("select count(*) from receive where receiveno='R5'") == "0")
 			Seed("insert into receive (receiveno, confirmflag) values ('R5',0) insert into receivedt (receiveno, line, item, qty, warehouseno) values ('R5',1,'M5',3,'03')");
@@ -117,7 +117,7 @@ public class ExdButtonTests
 	}
 
 	[Fact]
-	public void E1002_SavesIssueCheckingSoldNumbers()
+	public void Transcode1002_SavesIssueCheckingSoldNumbers()
 	{
 		Seed("insert into issue (issueno, tono, customername, confirmflag) values ('I1','ff007',N'客户一',0)",
 			"insert into issuedt values ('I1',1,'M2','D-1',N'整机',2,'03',N'总成库','',null) insert into issuedt values ('I1',2,'A1','D-2',N'轴',5,'01',N'原料库','',null)",
@@ -133,7 +133,7 @@ public class ExdButtonTests
 	}
 
 	[Fact]
-	public void E1003_PrintsReceiptThroughRemotePrint()
+	public void Transcode1003_PrintsReceiptThroughRemotePrint()
 	{
 		Seed("insert into receive (receiveno, fromno, vendorname, confirmflag) values ('R3','ff008',N'供应商三',1)",
 			// 13 lines fill one page exactly
@@ -169,7 +169,7 @@ public class ExdButtonTests
 	}
 
 	[Fact]
-	public void E1004_E1005_SimulatesMaterialsFromStockAndForSets()
+	public void Transcodes1004And1005_SimulatesMaterialsFromStockAndForSets()
 	{
 		Seed("insert into item (item, itemdesc, itemsize) values ('K1',N'套件','S-0') insert into item (item, itemdesc, itemsize) values ('KC1',N'螺母','S-1') insert into item (item, itemdesc, itemsize) values ('KC2',N'垫圈','S-2')",
 			"insert into mbm values ('K1','KC1',2) insert into mbm values ('K1','KC2',1)",
@@ -190,7 +190,7 @@ public class ExdButtonTests
 	}
 
 	[Fact]
-	public void E1006_CapacityForThreeParts()
+	public void Transcode1006_CapacityForThreeParts()
 	{
 		Seed("insert into item (item, itemdesc, itemsize) values ('T1',N'甲','S-1') insert into item (item, itemdesc, itemsize) values ('T2',N'乙','S-2') insert into item (item, itemdesc, itemsize) values ('T3',N'丙','S-3') insert into item (item, itemdesc, itemsize) values ('TC',N'共用件','S-C')",
 			"insert into mbm values ('T1','TC',1) insert into mbm values ('T2','TC',2) insert into mbm values ('T3','TC',3)",
@@ -207,7 +207,7 @@ public class ExdButtonTests
 	}
 
 	[Fact]
-	public void E1007_E1008_ConfirmReceiptAndIssue()
+	public void Transcodes1007And1008_ConfirmReceiptAndIssue()
 	{
 		Seed("insert into receive (receiveno, vendorname, confirmflag) values ('R7',N'供应商',0) insert into receivedt (receiveno, line, item, qty) values ('R7',1,'A1',1) insert into receivedt (receiveno, line, item, qty) values ('R7',2,'A2',2)",
 			"insert into issue (issueno, customername, confirmflag) values ('I8',N'客户',0)");
@@ -225,7 +225,7 @@ public class ExdButtonTests
 	}
 
 	[Fact]
-	public void E1100_WorkOrderReceiptIntoStock()
+	public void Transcode1100_WorkOrderReceiptIntoStock()
 	{
 		Seed("insert into item (item, itemdesc, lotflag) values ('W1',N'成品',0) insert into item (item, itemdesc, lotflag) values ('WL',N'批次成品',1)",
 			"insert into fso (id, sono, sprod, swhs, sqty, fqty, finishflag) values (21,'S21','W1','05',10,0,0) insert into fso (id, sono, sprod, swhs, sqty, fqty, finishflag) values (22,'S22','WL','05',10,0,0)");
@@ -246,7 +246,7 @@ public class ExdButtonTests
 	}
 
 	[Fact]
-	public void E1101_OpensSerialNumberEntry()
+	public void Transcode1101_OpensSerialNumberEntry()
 	{
 		Seed("insert into iclas values ('IM',N'整机',1) insert into item (item, itemdesc, iclas) values ('SN1',N'手机','IM')",
 			"insert into imeimenu values ('m9','receive','receivedt','qty','confirmflag','item','line','warehouseno','1')",
@@ -264,7 +264,7 @@ public class ExdButtonTests
 	}
 
 	[Fact]
-	public void E1102_MaterialIssueForWorkOrder()
+	public void Transcode1102_MaterialIssueForWorkOrder()
 	{
 		Seed("insert into fso (id, sono, sprod, sqty, tqty) values (31,'S31','P9',10,6)",
 			"insert into fma values (1,'S31','02','MA',N'甲料','A-1',20) insert into fma values (2,'S31','01','MB',N'乙料','B-1',5)");
@@ -280,7 +280,7 @@ public class ExdButtonTests
 	}
 
 	[Fact]
-	public void E1103_PhysicalLedgerReport()
+	public void Transcode1103_PhysicalLedgerReport()
 	{
 		Seed("insert into iclas values ('FG',N'成品',0) insert into item (item, itemdesc, itemsize, iclas) values ('L1',N'成品一','L-1','FG')",
 			"insert into ith (tprod, ttype, ttdte, tqty) values ('L1','R','2026-10-05 10:00:00',3) insert into ith (tprod, ttype, ttdte, tqty) values ('L1','R','2026-10-31 18:00:00',2) insert into ith (tprod, ttype, ttdte, tqty) values ('L1','R','2026-11-01 08:00:00',9)",

@@ -53,7 +53,7 @@ public class InstallerTests : IDisposable
 	string Login() { return File.ReadAllText(App + "login.aspx", Encoding.GetEncoding("gb2312")); }
 
 	[Fact]
-	public void I1_InstallRestoresDatabaseAndPointsTheSiteAtIt()
+	public void InstallRestoresDatabaseAndPointsTheSiteAtIt()
 	{
 		// values reach the action as given, capitals included
 		string name = "MagicWHS" + Guid.NewGuid().ToString("N").Substring(0, 6);
@@ -86,7 +86,7 @@ public class InstallerTests : IDisposable
 			Assert.Equal("Welcome", answer.DocumentElement.InnerText);
 		}
 		finally { Site("stop"); }
-		// I2: uninstall removes the shortcuts
+		// uninstall removes the shortcuts
 		string output;
 		Assert.Equal(0, Host(out output, null, "uninstall", "AppLocation=" + App, "SoftName=" + name));
 		Assert.False(File.Exists(Path.Combine(Desktop, name + ".url")));
@@ -105,7 +105,7 @@ public class InstallerTests : IDisposable
 	}
 
 	[Fact]
-	public void I1_WithoutCustomerParametersLoginPageStaysAsItIs()
+	public void WithoutCustomerParametersLoginPageStaysAsItIs()
 	{
 		Assert.Equal(0, Install("仓库" + Guid.NewGuid().ToString("N").Substring(0, 6)));
 		Assert.Equal(File.ReadAllText(Path.Combine(H.Root, "dornefen/example/login.aspx")), Login());
@@ -121,7 +121,7 @@ public class InstallerTests : IDisposable
 	}
 
 	[Fact]
-	public void I3_InstallFailingPartWayRollsBack()
+	public void InstallFailingPartWayRollsBack()
 	{
 		string name = "仓库" + Guid.NewGuid().ToString("N").Substring(0, 6);
 		Directory.CreateDirectory(Desktop);
@@ -133,7 +133,7 @@ public class InstallerTests : IDisposable
 	}
 
 	[Fact]
-	public void I1_RefusesUserWhoIsNotAdministrator()
+	public void RefusesUserWhoIsNotAdministrator()
 	{
 		Directory.CreateDirectory(App);
 		Process.Start("chmod", "-R 777 " + root).WaitForExit();

@@ -98,7 +98,7 @@ public class RemotePrintTests : IDisposable
 	public void Dispose() { form.Dispose(); }
 
 	[Fact]
-	public void P1_LoadShowsStatusEnablesButtonsAndAppliesPageSetting()
+	public void LoadShowsStatusEnablesButtonsAndAppliesPageSetting()
 	{
 		PrintControl c = Load(Example("grid.xml"));
 		Assert.Equal("报表数据加载完毕！", H.Get<Label>(c, "label1").Text);
@@ -112,14 +112,14 @@ public class RemotePrintTests : IDisposable
 	}
 
 	[Fact]
-	public void P1_LoadErrorIsShown()
+	public void LoadErrorIsShown()
 	{
 		PrintControl c = Load("/nonexistent/report.xml");
 		Assert.StartsWith("报表数据加载错误：", H.Get<Label>(c, "label1").Text);
 	}
 
 	[Fact]
-	public void P1_UnknownPaperFallsBackToCustomSize()
+	public void UnknownPaperFallsBackToCustomSize()
 	{
 		PrintControl c = Load(Saved(Report("paged.xml", d => d["root"]["pagesetting"]["paperkind"].InnerText = "no such paper")));
 		Assert.Equal("711", Document(c).DefaultPageSettings.PaperSize.PaperName);
@@ -127,7 +127,7 @@ public class RemotePrintTests : IDisposable
 	}
 
 	[Fact]
-	public void P2_PageSetupOkChangesTheDocumentSettings()
+	public void PageSetupOkChangesTheDocumentSettings()
 	{
 		PrintControl c = Load(Example("paged.xml"));
 		PageSettings before = Document(c).DefaultPageSettings;
@@ -152,7 +152,7 @@ public class RemotePrintTests : IDisposable
 	}
 
 	[Fact]
-	public void P3_PreviewOfPagedReportShowsEveryTablePage()
+	public void PreviewOfPagedReportShowsEveryTablePage()
 	{
 		PrintControl c = Load(Example("paged.xml"));
 		Preview(c);
@@ -161,7 +161,7 @@ public class RemotePrintTests : IDisposable
 	}
 
 	[Fact]
-	public void P3_GridReportBreaksEveryTdbreaknumElementsWithNoTrailingPage()
+	public void GridReportBreaksEveryTdbreaknumElementsWithNoTrailingPage()
 	{
 		PrintControl c = Load(Example("grid.xml"));
 		int tables = Table.pc;
@@ -179,7 +179,7 @@ public class RemotePrintTests : IDisposable
 	}
 
 	[Fact]
-	public void P3_PagedTableSharesOneRowCursorAcrossPages()
+	public void PagedTableSharesOneRowCursorAcrossPages()
 	{
 		PrintControl c = Load(Example("paged.xml"));
 		Assert.Equal(3, RenderPages(c));
@@ -191,7 +191,7 @@ public class RemotePrintTests : IDisposable
 	}
 
 	[Fact]
-	public void P3_ToolbarRestartResetsGridPosition()
+	public void ToolbarRestartResetsGridPosition()
 	{
 		PrintControl c = Load(Example("grid.xml"));
 		RenderPages(c);
@@ -205,7 +205,7 @@ public class RemotePrintTests : IDisposable
 	}
 
 	[Fact]
-	public void P4_PrintsEveryTextOfEachPageInPortraitAndLandscape()
+	public void PrintsEveryTextOfEachPageInPortraitAndLandscape()
 	{
 		string size;
 		string[] pages = PrintedPages(Load(Example("paged.xml")), out size);
@@ -264,7 +264,7 @@ public class RemotePrintTests : IDisposable
 	}
 
 	[Fact]
-	public void X1_ExportTablePlacesTitleHeadersRowsAndTotal()
+	public void ExportTablePlacesTitleHeadersRowsAndTotal()
 	{
 		DataSet data = new DataSet();
 		data.ReadXml(Example("table.xml"));
@@ -280,7 +280,7 @@ public class RemotePrintTests : IDisposable
 	}
 
 	[Fact]
-	public void X2_ExportReportPlacesTextsAndTableCellsByPosition()
+	public void ExportReportPlacesTextsAndTableCellsByPosition()
 	{
 		XmlDocument doc = new XmlDocument();
 		doc.Load(Example("paged.xml"));
