@@ -295,14 +295,6 @@ namespace dornefen
 					+paraviews + " "+objser+" " + tablename + " " + obdsys + " " + Context.Parameters["CustomerSql"];
 				PubSqlCmd.CommandText= installsql;
 				PubSqlCmd.ExecuteNonQuery();
-
-				PubSqlCmd.Connection.Close();
-				if (PubConn.State==ConnectionState.Open)
-				{
-					PubConn.Close();
-					PubConn.Dispose();
-				}
-
 			}
 			finally
 			{
@@ -322,13 +314,6 @@ namespace dornefen
 				PubSqlCmd.Connection.Open();
 				PubSqlCmd.CommandTimeout=1000000;
 				PubSqlCmd.ExecuteNonQuery();
-
-				PubSqlCmd.Connection.Close();
-				if (PubConn.State==ConnectionState.Open)
-				{
-					PubConn.Close();
-					PubConn.Dispose();
-				}
 			}
 			finally
 			{
